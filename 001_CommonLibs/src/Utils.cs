@@ -432,7 +432,7 @@ namespace CommonLibs
 
         public static string LeadPosition( LeadNotationEnum n, LeadPositionEnum p )
         {
-            if( n == LeadNotationEnum.Default )
+            if( n == LeadNotationEnum.IEC )
             {
                 switch( p )
                 {
@@ -1075,7 +1075,7 @@ namespace CommonLibs
             switch( format )
             {
                 default:
-                case FileFormatEnum.FENMETRA: return "FENMETRA";
+                case FileFormatEnum.Fenmetra: return "FENMETRA";
                 case FileFormatEnum.Dicom:  return "DICOM";
                 case FileFormatEnum.PDF:    return "PDF";
                 case FileFormatEnum.MFER:   return "MFER";

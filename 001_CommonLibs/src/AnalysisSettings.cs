@@ -1,0 +1,9 @@
+namespace CommonLibs
+{
+    public class AnalysisSettings
+    {
+        public int LevelDA { get; set; }
+        public int LevelST { get; set; }
+        public int ParamAge { get; set; }
+    }
+}
