@@ -187,7 +187,7 @@ namespace ECG
                 //save user event wave
                 if (_event)
                 {
-                    ECGModule.EStore.Write((int)ArrythmiaEnum.USER_EVENT, d);
+                    ECGModule.EStore.Write((int)ArrythmiaEnum.User, d);
                     NotifyUserEvent?.Invoke();
                     lock (_locker)
                     {

@@ -107,7 +107,7 @@ namespace ECG
 
         public void Write(int eventEnum, ECGWaveData wave)
         {
-            if(eventEnum <= (int)ArrythmiaEnum.NORMAL)
+            if(eventEnum <= (int)ArrythmiaEnum.Normal)
             {
                 return;
             }
@@ -342,31 +342,31 @@ namespace ECG
             var checkTime = DateTime.Now.AddSeconds(-10);
             switch ((ArrythmiaEnum)eventEnum)
             {
-                case ArrythmiaEnum.IRREGULAR:
+                case ArrythmiaEnum.Irregular:
                     if (_lastIrregular > checkTime)
                         return true;
                     else
                         _lastIrregular = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.TRIMENY:
+                case ArrythmiaEnum.Trigmeny:
                     if (_lastTrigmeny > checkTime)
                         return true;
                     else
                         _lastTrigmeny = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.BIGMENY:
+                case ArrythmiaEnum.Bigeminy:
                     if (_lastBigeminy > checkTime)
                         return true;
                     else
                         _lastBigeminy = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.SHORTRUN:
+                case ArrythmiaEnum.ShortRun:
                     if (_lastShortRun > checkTime)
                         return true;
                     else
                         _lastShortRun = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.V_BRADY:
+                case ArrythmiaEnum.VBrady:
                     if (_lastVBrady > checkTime)
                         return true;
                     else
@@ -384,13 +384,13 @@ namespace ECG
                     else
                         _lastVTACH = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.ASYSTOLE:
+                case ArrythmiaEnum.Asystole:
                     if (_lastAsystole > checkTime)
                         return true;
                     else
                         _lastAsystole = checkTime.AddSeconds(10);
                     break;
-                case ArrythmiaEnum.PACEMAKER:
+                case ArrythmiaEnum.Pacemaker:
                     if (_lastPacemaker > checkTime)
                         return true;
                     else

@@ -137,7 +137,7 @@ namespace ECG
 
         public static async System.Threading.Tasks.Task GdtSessionOpen(int dateformat)
         {
-            if (Properties.Settings.Default.fileServer == (uint)FileServerEnum.GDT)
+            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.GDT)
             {
                 GDTSession.AutoMode = Properties.Settings.Default.gdtWorkType == 0;
                 GDTSession.RemoteId = Properties.Settings.Default.gdtEMRShort;
@@ -159,7 +159,7 @@ namespace ECG
         {
             // Fetching records happens only in GDT mode with the MWK work type; otherwise it
             // returns false without any contact.
-            if (Properties.Settings.Default.fileServer == (uint)FileServerEnum.GDT && 
+            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.GDT && 
                 Properties.Settings.Default.gdtWorkType == (uint)GdtWorkTypeEnum.MWK)
             {
                 return await GDTSession.GetRecord();
@@ -174,7 +174,7 @@ namespace ECG
 
         public static void OCXWorklistSessionOpen()
         {
-            if (Properties.Settings.Default.fileServer == (uint)FileServerEnum.WD && Properties.Settings.Default.bwcUse)
+            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.EMRHIS && Properties.Settings.Default.bwcUse)
             {
                 OCXSession.Start(Properties.Settings.Default.bwcIP);
             }

@@ -62,7 +62,7 @@ namespace ECG
                 UpdateAnnuciatorMode();
                 UpdateUIElementsStatus();
                 UpdateTimeSelector(viewNo, _studyFiles[viewNo]);
-                sidePanel0.Visibility = item.Period == RecordPeriodEnum.Resting ? Visibility.Collapsed : Visibility.Visible;
+                sidePanel0.Visibility = item.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 
@@ -217,7 +217,7 @@ namespace ECG
                 var file = _studyFiles[i] as FileFormat.FileCommons;
                 _timeSelectors[i].Visibility = Visibility.Visible;
 
-                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.Resting))
+                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.ECG))
                 {
                     // 時間選択は長時間記録のみ表示
                     _timeSelectors[i].Visibility = Visibility.Collapsed;
@@ -234,7 +234,7 @@ namespace ECG
 
                 // The ST map is hidden for an empty slot and for Longterm24H; every other type
                 // shows it.
-                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.Longterm24H))
+                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.LongtermECG))
                 {
                     // STMapは安静時に限って表示
                     _stMaps[i].Visibility = Visibility.Collapsed;
@@ -250,7 +250,7 @@ namespace ECG
             for (int i = 0; i < 2; i++)
             {
                 var file = _studyFiles[i] as FileFormat.FileCommons;
-                if ((file is not null) && (file.GetStudyInfo().Type == StudyEnum.Resting))
+                if ((file is not null) && (file.GetStudyInfo().Type == StudyEnum.ECG))
                 {
                     leadComboBox.Visibility = Visibility.Visible;
                     break;
@@ -267,7 +267,7 @@ namespace ECG
             for (int i = 0; i < 2; i++)
             {
                 var file = _studyFiles[i] as FileFormat.FileCommons;
-                if ((file is not null) && (file.GetStudyInfo().Type == StudyEnum.Longterm24H))
+                if ((file is not null) && (file.GetStudyInfo().Type == StudyEnum.LongtermECG))
                 {
                     _measureGrids[i].Visibility = Visibility.Collapsed;
                     _measureGrids[i + 2].Visibility = Visibility.Visible;
@@ -287,9 +287,9 @@ namespace ECG
         private void UpdateAnnuciatorMode()
         {
             // Update Compare Status
-            Annuciator.SetLontermFileMode(false, RecordPeriodEnum.Resting);
+            Annuciator.SetLontermFileMode(false, RecordPeriodEnum._10S);
             Database.StudyListItem item = Collection.ElementAt(file1ComboBox.SelectedIndex);
-            if (item.Period != RecordPeriodEnum.Resting)
+            if (item.Period != RecordPeriodEnum._10S)
             {
                 Annuciator.SetLontermFileMode(true, item.Period);
                 compareButton.IsChecked = false;
@@ -315,7 +315,7 @@ namespace ECG
                     itemImage.IsSelectable = true; // Permit all timing
                     // Relies on Resting being ordered before every long-term value in
                     // RecordPeriodEnum. Items bind IsEnabled to IsSelectable.
-                    if (itemImage.Period > RecordPeriodEnum.Resting)
+                    if (itemImage.Period > RecordPeriodEnum._10S)
                     {
                         itemImage.IsSelectable = isEnabled; // Non selectable on Longterm
                     }
@@ -336,7 +336,7 @@ namespace ECG
                     ImageTextItem itemImage = item as ImageTextItem;
                     itemImage.IsSelectable = true; // Permit all timing
                     // Only 1-minute long-term records are blocked in measurement mode.
-                    if (itemImage.Period == RecordPeriodEnum.Longterm1)
+                    if (itemImage.Period == RecordPeriodEnum._1M)
                     {
                         itemImage.IsSelectable = false; // Non selectable on Longterm 1 min
                     }
@@ -379,7 +379,7 @@ namespace ECG
         private void UpdateTimeSelector(int viewNo, object studyFile)
         {
             Database.Study study = ((studyFile as FileFormat.FileCommons).GetStudyInfo());
-            if (study.Type == StudyEnum.Longterm24H)
+            if (study.Type == StudyEnum.LongtermECG)
             {
                 // The maximum is in seconds from the study period and is set only for Longterm24H.
                 int duration = Utils.SecondsFrom(study.Period);
@@ -485,7 +485,7 @@ namespace ECG
                 _autoGainDenomiator = 1;
                 _hittedPaddingX = item.ZeroPoint.X;
                 _hittedGridName = (item.Parent as Grid).Name;
-                if ((int)gainComboBox.SelectedIndex == (int)SignalGainEnum.Auto && Utils.LeadIndex(item.Label) > 5)
+                if ((int)gainComboBox.SelectedIndex == (int)SignalGainEnum.InAuto && Utils.LeadIndex(item.Label) > 5)
                 {
                     // AutoGainが選ばれていて、見つかったのが2段表示領域なら
                     _autoGainDenomiator = 2;

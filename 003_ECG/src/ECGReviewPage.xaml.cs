@@ -474,7 +474,7 @@ namespace ECG
             int indexFirst = -1;
             int indexSecond = -1;
 
-            if (SelectedFileList.Count > 1 && SelectedFileList.ElementAt(1).Period == RecordPeriodEnum.Resting)
+            if (SelectedFileList.Count > 1 && SelectedFileList.ElementAt(1).Period == RecordPeriodEnum._10S)
             {
                 second = SelectedFileList.ElementAt(1).Id;
             }
@@ -491,7 +491,7 @@ namespace ECG
                     indexFirst = index1;
                 }
 
-                if (item.Period == RecordPeriodEnum.Resting)
+                if (item.Period == RecordPeriodEnum._10S)
                 {
                     CollectionResting.Add(item);
                     int index2 = file2ComboBox.Items.Add(new ImageTextItem { Name = item.RecordTime, Picture = GetDurationImage(item.Period), Period = item.Period });
@@ -511,27 +511,27 @@ namespace ECG
         /// </summary>
         private ImageSource GetDurationImage(RecordPeriodEnum period)
         {
-            string dirPath = Utils.IsDarkMode() ? @"Resources/Black/" : @"Resources/White/";
+            string dirPath = Utils.IsDarkMode() ? @"/ECG;component/Resources/Black/" : @"/ECG;component/Resources/White/";
 
             Uri imageUri;
             switch (period)
             {
-                case RecordPeriodEnum.Longterm1:
+                case RecordPeriodEnum._1M:
                     imageUri = new Uri(dirPath + "1-min.png", UriKind.Relative);
                     break;
-                case RecordPeriodEnum.Longterm2:
+                case RecordPeriodEnum._3M:
                     imageUri = new Uri(dirPath + "3-min.png", UriKind.Relative);
                     break;
-                case RecordPeriodEnum.Longterm3:
+                case RecordPeriodEnum._5M:
                     imageUri = new Uri(dirPath + "5-min.png", UriKind.Relative);
                     break;
-                case RecordPeriodEnum.Longterm4:
+                case RecordPeriodEnum._10M:
                     imageUri = new Uri(dirPath + "10-min.png", UriKind.Relative);
                     break;
-                case RecordPeriodEnum.Longterm5:
+                case RecordPeriodEnum._20M:
                     imageUri = new Uri(dirPath + "20-min.png", UriKind.Relative);
                     break;
-                case RecordPeriodEnum.Longterm6:
+                case RecordPeriodEnum._30M:
                     imageUri = new Uri(dirPath + "30-min.png", UriKind.Relative);
                     break;
                 default:
@@ -559,7 +559,7 @@ namespace ECG
             else
             {
                 Database.StudyListItem item = SelectedFileList.ElementAt(0);
-                compareButton.IsChecked = (item.Period == RecordPeriodEnum.Resting);
+                compareButton.IsChecked = (item.Period == RecordPeriodEnum._10S);
             }
 
             if (compareButton.IsChecked == false)
@@ -653,7 +653,7 @@ namespace ECG
         {
             try
             {
-                if (study.Period == RecordPeriodEnum.Resting)
+                if (study.Period == RecordPeriodEnum._10S)
                 {
                     _studyFiles[viewNo] = new FileFormat.RestingFile();
                 }
@@ -687,7 +687,7 @@ namespace ECG
                 return;
             }
 
-            if (file.GetStudyInfo().Type == StudyEnum.Resting)
+            if (file.GetStudyInfo().Type == StudyEnum.ECG)
             {
                 FileFormat.RestingFile restingFile = file as FileFormat.RestingFile;
                 for (int i = 0; i < 12; i++)
@@ -695,7 +695,7 @@ namespace ECG
                     _viewGrids[viewNo][i / 6].Children.Add(
                         NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile,
                             i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf,
-                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.Auto ? GuideSettings.Double : GuideSettings.Single)));
+                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single)));
                 }
                 _viewGrids[viewNo][4].Children.Add(
                     NewWaveControl(_lead, 29, 5, restingFile, DataMode.Full, GuideSettings.Single));
@@ -710,7 +710,7 @@ namespace ECG
                 {
                     _viewGrids[viewNo][i / 6].Children.Add(
                         NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, longtermFile,
-                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.Auto ? GuideSettings.Double : GuideSettings.Single),
+                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single),
                             _startTime[viewNo], (int)(500.0 * _timeSpanOnView) / 2));
                 }
                 _timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView / 2.0);
@@ -728,7 +728,7 @@ namespace ECG
                 return;
             }
 
-            if (file.GetStudyInfo().Type == StudyEnum.Resting)
+            if (file.GetStudyInfo().Type == StudyEnum.ECG)
             {
                 FileFormat.RestingFile restingFile = _studyFiles[viewNo] as FileFormat.RestingFile;
                 for (int i = 0; i < 12; i++)
@@ -770,7 +770,7 @@ namespace ECG
                 _viewGrids[viewNo][i / 6].Children.Add(
                     NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, file,
                         i > 5 ? DataMode.SecondQuard : DataMode.FirstQuard,
-                        (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.Auto ? GuideSettings.Double: GuideSettings.Single)));
+                        (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double: GuideSettings.Single)));
             }
             _viewGrids[viewNo][4].Children.Add(
                 NewWaveControl(_lead, 29, 5, file, DataMode.Full, GuideSettings.Single));
@@ -792,7 +792,7 @@ namespace ECG
                 _viewGrids[viewNo][i / 3].Children.Add(
                     NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, 
                         DataMode.Beat,
-                        (i > 2 ? GuideSettings.None : _gain == SignalGainEnum.Auto ? GuideSettings.Double : GuideSettings.Single)));
+                        (i > 2 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single)));
             }
         }
 
@@ -997,7 +997,7 @@ namespace ECG
         /// </summary>
         private void ShowSidePanelData(int viewNo, object studyFile)
         {
-            if ((studyFile as FileFormat.FileCommons).GetStudyInfo().Type == StudyEnum.Resting)
+            if ((studyFile as FileFormat.FileCommons).GetStudyInfo().Type == StudyEnum.ECG)
             {
                 FileFormat.RestingFile file = studyFile as FileFormat.RestingFile;
                 ShowParameter(file.GetRhythmParameter(), file.GetMorphologyParameter(), viewNo);
@@ -1158,7 +1158,7 @@ namespace ECG
                 LogVLF = param.logVLF,
                 LogLF = param.logLF,
                 LogHF = param.logHF,
-                NormLF = param.normHF,
+                NormLF = param.normLF,
                 NormHF = param.normHF,
                 RatioLFHF = param.ratioLF_HF,
                 RRInterval = param.RRinterval,
@@ -1176,7 +1176,7 @@ namespace ECG
         private void ShowInterpretation<T>(T[] nameCode, int viewNo, bool isLongterm = false)
         {
             _diagnosisBoxes[viewNo].Items.Clear();
-            string dirPath = Utils.IsDarkMode() ? @"Resources/Black/" : @"Resources/White/";
+            string dirPath = Utils.IsDarkMode() ? @"/ECG;component/Resources/Black/" : @"/ECG;component/Resources/White/";
 
             for (int i = 0; i < nameCode?.Length; i++)
             {

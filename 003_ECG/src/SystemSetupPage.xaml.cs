@@ -322,7 +322,7 @@ namespace ECG
         {
             switch (role)
             {
-                case UserRoleEnum.Administrator:
+                case UserRoleEnum.Admin:
                     return Properties.Resources.ADMIN;
                 case UserRoleEnum.Physician:
                     return Properties.Resources.PHYSICIAN;
@@ -398,13 +398,13 @@ namespace ECG
 
         private void UpdateButtonStatus()
         {
-            if (ECGModule.User.Role == UserRoleEnum.RootAdmin)
+            if (ECGModule.User.Role == UserRoleEnum.Anonymous)
             {
                 UpdateUserInfoEditable();
 
                 ssoBox.IsEnabled = ECGModule.DB.ReadRecordCountFrom("UserTable") > 0;
             }
-            else if (ECGModule.User.Role == UserRoleEnum.Administrator)
+            else if (ECGModule.User.Role == UserRoleEnum.Admin)
             {
                 UpdateUserInfoEditable();
 

@@ -410,7 +410,7 @@ namespace ECG
 
             // The second selected study is preselected only when it is a resting recording,
             // because view 2 cannot show any other kind.
-            if (SelectedFileList.Count > 1 && SelectedFileList.ElementAt(1).Period == RecordPeriodEnum.Resting)
+            if (SelectedFileList.Count > 1 && SelectedFileList.ElementAt(1).Period == RecordPeriodEnum._10S)
             {
                 item2Id = SelectedFileList.ElementAt(1).Id;
             }
@@ -428,7 +428,7 @@ namespace ECG
                     selectedIndex1 = index;
                 }
 
-                if (item.Period == RecordPeriodEnum.Resting)
+                if (item.Period == RecordPeriodEnum._10S)
                 {
                     CollectionResting.Add(item);
                     int index2 = file2ComboBox.Items.Add(new ImageTextItem { Name = item.RecordTime, Picture = GetDurationImage(item.Period), Period = item.Period });
@@ -446,23 +446,23 @@ namespace ECG
 
         private ImageSource GetDurationImage(RecordPeriodEnum period)
         {
-            string bow = Utils.IsDarkMode() ? "Resources/Black/" : "Resources/White/";
+            string bow = Utils.IsDarkMode() ? "/ECG;component/Resources/Black/" : "/ECG;component/Resources/White/";
 
             switch (period)
             {
-                case RecordPeriodEnum.Resting:
+                case RecordPeriodEnum._10S:
                     return new BitmapImage(new Uri(bow + "10-sec.png", UriKind.Relative));
-                case RecordPeriodEnum.HolterAnalysis:
+                case RecordPeriodEnum._1M:
                     return new BitmapImage(new Uri(bow + "1-min.png", UriKind.Relative));
-                case RecordPeriodEnum.Holter3Minute:
+                case RecordPeriodEnum._3M:
                     return new BitmapImage(new Uri(bow + "3-min.png", UriKind.Relative));
-                case RecordPeriodEnum.Holter5Minute:
+                case RecordPeriodEnum._5M:
                     return new BitmapImage(new Uri(bow + "5-min.png", UriKind.Relative));
-                case RecordPeriodEnum.Holter10Minute:
+                case RecordPeriodEnum._10M:
                     return new BitmapImage(new Uri(bow + "10-min.png", UriKind.Relative));
-                case RecordPeriodEnum.Holter20Minute:
+                case RecordPeriodEnum._20M:
                     return new BitmapImage(new Uri(bow + "20-min.png", UriKind.Relative));
-                case RecordPeriodEnum.Holter30Minute:
+                case RecordPeriodEnum._30M:
                     return new BitmapImage(new Uri(bow + "30-min.png", UriKind.Relative));
                 // Unknown periods fall back to the 10-second icon.
                 default:
@@ -487,7 +487,7 @@ namespace ECG
             else
             {
                 StudyListItem firstItem = SelectedFileList.ElementAt(0);
-                this.compareButton.IsChecked = (firstItem.Period == RecordPeriodEnum.Resting);
+                this.compareButton.IsChecked = (firstItem.Period == RecordPeriodEnum._10S);
             }
             
             if (!compareButton.IsChecked)
@@ -579,7 +579,7 @@ namespace ECG
         {
             try
             {
-                if (study.Period == RecordPeriodEnum.Resting)
+                if (study.Period == RecordPeriodEnum._10S)
                 {
                     _studyFiles[viewNo] = new RestingFile();
                 }
@@ -604,12 +604,12 @@ namespace ECG
             FileCommons file = _studyFiles[viewNo] as FileCommons;
             if (file == null) return;
 
-            if (file.GetStudyInfo().Type == StudyEnum.Resting)
+            if (file.GetStudyInfo().Type == StudyEnum.ECG)
             {
                 RestingFile restingFile = file as RestingFile;
                 for (int i = 0; i < 12; i++)
                 {
-                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile, i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.Auto ? GuideSettings.Two : GuideSettings.One));
+                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile, i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
                 }
                 _viewGrids[viewNo][4].Children.Add(NewWaveControl(_lead, 29, 5, restingFile, DataMode.Full, GuideSettings.Single));
             }
@@ -618,7 +618,7 @@ namespace ECG
                 LongtermFile higtermFile = file as LongtermFile;
                 for (int i = 0; i < 12; i++)
                 {
-                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, higtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.Auto ? GuideSettings.Two : GuideSettings.One, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
+                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, higtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
                 }
                 _timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView / 2);
             }
@@ -629,7 +629,7 @@ namespace ECG
             FileCommons file = _studyFiles[viewNo] as FileCommons;
             if (file == null) return;
 
-            if (file.GetStudyInfo().Type == StudyEnum.Resting)
+            if (file.GetStudyInfo().Type == StudyEnum.ECG)
             {
                 RestingFile restingFile = _studyFiles[viewNo] as RestingFile;
                 for (int i = 0; i < 7; i++)
@@ -660,7 +660,7 @@ namespace ECG
             if (file == null) return;
             for (int i = 0; i < 6; i++)
             {
-                _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4.5 - 1, 4, file, DataMode.Full, this._gain == SignalGainEnum.Auto ? GuideSettings.Two : GuideSettings.One));
+                _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4.5 - 1, 4, file, DataMode.Full, this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
             }
             // The seventh lead continues the 4.5-unit spacing at 30.5.
             _viewGrids[viewNo][4].Children.Add(NewWaveControl(6, 30.5d, 5, file, DataMode.Full, GuideSettings.Single));
@@ -676,7 +676,7 @@ namespace ECG
                 // i / 3 puts leads 0 to 2 in column 0, leads 3 to 5 in column 1 and lead 6 in
                 // column 2. Only the first column draws gain guides. Baselines fall at 4, 9 and 14
                 // units.
-                _viewGrids[viewNo][i / 3].Children.Add(NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, DataMode.Beat, i > 2 ? GuideSettings.None : this._gain == SignalGainEnum.Auto ? GuideSettings.Two : GuideSettings.One));
+                _viewGrids[viewNo][i / 3].Children.Add(NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, DataMode.Beat, i > 2 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
             }
         }
 
@@ -867,7 +867,7 @@ namespace ECG
         private void ShowSidePanelData(int viewNo, object studyFile)
         {
             var file = studyFile as FileCommons;
-            if (file.GetStudyInfo().Type == StudyEnum.Resting)
+            if (file.GetStudyInfo().Type == StudyEnum.ECG)
             {
                 var restingFile = studyFile as RestingFile;
                 ShowParameter(restingFile.GetRhythmParameter(), restingFile.GetMorphologyParameter(), viewNo);
@@ -1027,7 +1027,7 @@ namespace ECG
         private void ShowInterpretation<T>(T[] nameCode, int viewNo, bool isLongterm = false)
         {
             _diagnosisBoxes[viewNo].Items.Clear();
-            string warningIconPath = (Utils.IsDarkMode() ? "Resources/Black/" : "Resources/White/") + "bullet-6-px.png";
+            string warningIconPath = (Utils.IsDarkMode() ? "/ECG;component/Resources/Black/" : "/ECG;component/Resources/White/") + "bullet-6-px.png";
             // A null array makes the lifted comparison false, so the box is left empty.
             for (int i = 0; i < nameCode?.Length; i++)
             {
@@ -1157,7 +1157,7 @@ namespace ECG
                 UpdateUIElementsStatus();
                 UpdateTimeSelector(viewNo, _studyFiles[viewNo]);
                 // The event panel is shown only for long-term studies.
-                this.sidePanel0.Visibility = study.Period == RecordPeriodEnum.Resting ? Visibility.Collapsed : Visibility.Visible;
+                this.sidePanel0.Visibility = study.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 
@@ -1291,7 +1291,7 @@ namespace ECG
                 FileCommons file = _studyFiles[i] as FileCommons;
                 _timeSelectors[i].Visibility = Visibility.Visible;
                 // The selector is shown only for a loaded long-term study.
-                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.Resting))
+                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.ECG))
                 {
                     _timeSelectors[i].Visibility = Visibility.Collapsed;
                 }
@@ -1305,7 +1305,7 @@ namespace ECG
                 FileCommons file = _studyFiles[i] as FileCommons;
                 _stMaps[i].Visibility = Visibility.Visible;
                 // The ST map is shown only for a loaded resting study.
-                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.Longterm))
+                if (file == null || (file != null && file.GetStudyInfo().Type == StudyEnum.LongtermECG))
                 {
                     _stMaps[i].Visibility = Visibility.Collapsed;
                 }
@@ -1317,7 +1317,7 @@ namespace ECG
             for (int i = 0; i < 2; i++)
             {
                 FileCommons file = _studyFiles[i] as FileCommons;
-                if (file != null && file.GetStudyInfo().Type == StudyEnum.Resting)
+                if (file != null && file.GetStudyInfo().Type == StudyEnum.ECG)
                 {
                     leadComboBox.Visibility = Visibility.Visible;
                     return;
@@ -1332,7 +1332,7 @@ namespace ECG
                 FileCommons file = _studyFiles[i] as FileCommons;
                 // An empty or resting slot shows the morphology table, and a long-term slot shows
                 // the HRV table.
-                if (file != null && file.GetStudyInfo().Type == StudyEnum.Longterm)
+                if (file != null && file.GetStudyInfo().Type == StudyEnum.LongtermECG)
                 {
                     _measureGrids[i].Visibility = Visibility.Collapsed;
                     _measureGrids[i + 2].Visibility = Visibility.Visible;
@@ -1392,7 +1392,7 @@ namespace ECG
                 foreach (ImageTextItem item in fileComboBox.Items)
                 {
                     item.IsSelectable = true;
-                    if (item.Period == RecordPeriodEnum.HolterAnalysis)
+                    if (item.Period == RecordPeriodEnum._1M)
                     {
                         item.IsSelectable = false;
                     }
@@ -1435,7 +1435,7 @@ namespace ECG
         private void UpdateTimeSelector(int viewNo, object studyFile)
         {
             Study study = (studyFile as FileCommons).GetStudyInfo();
-            if (study.Type == StudyEnum.Longterm)
+            if (study.Type == StudyEnum.LongtermECG)
             {
                 int seconds = Utils.SecondsFrom(study.Period);
                 this._timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.MaximumValueProperty, seconds);

@@ -94,7 +94,7 @@ namespace ECG.FileFormat
                 {
                     return;
                 }
-                _targetFormat = FileFormatEnum.DICOM;
+                _targetFormat = FileFormatEnum.Dicom;
             }
             else if (Properties.Settings.Default.fileServer == (int)Database.StudySendIndexEnum.Gdt)
             {
@@ -122,7 +122,7 @@ namespace ECG.FileFormat
             }
             else
             {
-                SendStatusHandler?.Invoke(null, StudyStatusEnum.Fail);
+                SendStatusHandler?.Invoke(null, StudyStatusEnum.SendFail);
                 return;
             }
             // The work runs on its own STA thread because the conversion step builds WPF bitmaps,
@@ -154,7 +154,7 @@ namespace ECG.FileFormat
                 _progress.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
                 {
                     _progress.Message = $"({FileList.IndexOf(item) + 1}/{FileList.Count}) " + System.IO.Path.GetFileName(item.FileName);
-                    if (_targetFormat > FileFormatEnum.Orig)
+                    if (_targetFormat > FileFormatEnum.Fenmetra)
                     {
                         _progress.Message += "." + Utils.FileFormatString(_targetFormat).ToLower();
                     }
@@ -169,7 +169,7 @@ namespace ECG.FileFormat
                     SendStatusHandler?.Invoke(item, status);
                     continue;
                 }
-                StudyStatusEnum resultStatus = StudyStatusEnum.OnSending;
+                StudyStatusEnum resultStatus = StudyStatusEnum.SendReady;
                 UpdateStudyStatus(item, resultStatus);
                 if (Properties.Settings.Default.fileServer == (int)StudySendIndexEnum.Pacs)
                 {
@@ -188,27 +188,27 @@ namespace ECG.FileFormat
                     resultStatus = ExportFileToEMR(files, _cts.Token);
                 }
                 UpdateStudyStatus(item, resultStatus);
-                // Only negative statuses are reported to listeners per study. A Fail is also
-                // reported once more after the loop, for the last failed study only.
+                // Only a success (Sent, the one negative status) is reported per study. A Fail is
+                // reported once after the loop, for the last failed study only.
                 if (resultStatus < 0)
                 {
                     SendStatusHandler?.Invoke(item, resultStatus);
                 }
-                if (resultStatus == StudyStatusEnum.Fail)
+                if (resultStatus == StudyStatusEnum.SendFail)
                 {
                     failMsg = true;
                     failedFile = item;
                 }
                 // A cancelled send stops the whole batch. The remaining studies keep their earlier
                 // status and are not set to OnSending.
-                if (resultStatus == StudyStatusEnum.CancelledSending)
+                if (resultStatus == StudyStatusEnum.SendAborted)
                 {
                     break;
                 }
             }
             if (failMsg)
             {
-                SendStatusHandler?.Invoke(failedFile, StudyStatusEnum.Fail);
+                SendStatusHandler?.Invoke(failedFile, StudyStatusEnum.SendFail);
             }
             _progress.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
@@ -233,7 +233,7 @@ namespace ECG.FileFormat
                 var imageFormat = _targetFormat switch
                 {
                     FileFormatEnum.BMP => ImageFormatEnum.BMP,
-                    FileFormatEnum.JPG => ImageFormatEnum.JPG,
+                    FileFormatEnum.JPG => ImageFormatEnum.JPEG,
                     _ => ImageFormatEnum.PNG,
                 };
                 var imgExt = _targetFormat switch
@@ -257,7 +257,7 @@ namespace ECG.FileFormat
             string convFile = targetFile;
             switch (_targetFormat)
             {
-                case FileFormatEnum.Orig:
+                case FileFormatEnum.Fenmetra:
                     try
                     {
                         // If the copy fails, for example because an older copy is still in temp,
@@ -268,20 +268,20 @@ namespace ECG.FileFormat
                     catch { }
                     files.Add(targetFile);
                     break;
-                case FileFormatEnum.DICOM:
+                case FileFormatEnum.Dicom:
                     if (IsImage2DICOM())
                     {
                         int dicomImageFormat = Properties.Settings.Default.fileDicomImageFormat;
                         ImageFormatEnum encodeFormat = (DicomImageFormatEnum)dicomImageFormat switch
                         {
                             DicomImageFormatEnum.BMP => ImageFormatEnum.BMP,
-                            DicomImageFormatEnum.JPG => ImageFormatEnum.JPG,
+                            DicomImageFormatEnum.JPEG => ImageFormatEnum.JPEG,
                             _ => ImageFormatEnum.PNG,
                         };
                         string encodeFileExt = (DicomImageFormatEnum)dicomImageFormat switch
                         {
                             DicomImageFormatEnum.BMP => ".bmp",
-                            DicomImageFormatEnum.JPG => ".jpg",
+                            DicomImageFormatEnum.JPEG => ".jpg",
                             _ => ".png",
                         };
                         string convFiles = targetFile + ".dcm";
@@ -363,7 +363,7 @@ namespace ECG.FileFormat
 
         private StudyStatusEnum ExportFileToUSB(List<string> files, CancellationToken token)
         {
-            StudyStatusEnum resultStatus = StudyStatusEnum.Success;
+            StudyStatusEnum resultStatus = StudyStatusEnum.Sent;
             foreach (string file in files)
             {
                 string targetFile = _targetPath + "\\" + Path.GetFileName(file);
@@ -372,7 +372,7 @@ namespace ECG.FileFormat
                 Log.Write("Exported record file to " + targetFile);
                 if (token.IsCancellationRequested)
                 {
-                    resultStatus = StudyStatusEnum.Skipped;
+                    resultStatus = StudyStatusEnum.SendNone;
                     break;
                 }
             }
@@ -383,9 +383,9 @@ namespace ECG.FileFormat
         {
             if (!CheckPACSServerConnection())
             {
-                return StudyStatusEnum.Fail;
+                return StudyStatusEnum.SendFail;
             }
-            StudyStatusEnum status = StudyStatusEnum.OnSending;
+            StudyStatusEnum status = StudyStatusEnum.SendReady;
             int successCount = 0;
             int retryInterval = Properties.Settings.Default.pacsStoreRetryInterval;
             string processName = Process.GetCurrentProcess().ProcessName;
@@ -423,20 +423,20 @@ namespace ECG.FileFormat
             // if a cancel was requested, otherwise as failed.
             if (successCount == files.Count)
             {
-                status = StudyStatusEnum.Success;
+                status = StudyStatusEnum.Sent;
             }
             else
             {
-                status = token.IsCancellationRequested ? StudyStatusEnum.CancelledSending : StudyStatusEnum.Fail;
+                status = token.IsCancellationRequested ? StudyStatusEnum.SendAborted : StudyStatusEnum.SendFail;
             }
             return status;
         }
 
         private void UpdateStudyStatus(FileListItem item, StudyStatusEnum status)
         {
-            // On automatic sends, statuses ranked above Success are not written to the database.
-            // Only Success and lower values, including failures, are recorded.
-            if (_sendTrigger == StudySendTriggerEnum.Auto && status > StudyStatusEnum.Success)
+            // On automatic sends, statuses ranked above Success are not written to the database:
+            // Success (Sent, -1) is the lowest status, so only a successful send is recorded.
+            if (_sendTrigger == StudySendTriggerEnum.AutoKey && status > StudyStatusEnum.Sent)
             {
                 return;
             }
@@ -465,7 +465,7 @@ namespace ECG.FileFormat
                         manager.PrintToPDF(item, targetFilePath);
                         ConvertPDFToDICOM(targetPath, targetFilePath, ref info);
                         break;
-                    case DicomImageFormatEnum.Waveform:
+                    case DicomImageFormatEnum.RAW:
                         // Studies with a Period above zero are long-term recordings. Only resting
                         // studies can become waveform DICOM.
                         if (item.Period > 0) // Only resting ECG does waveform dicom.
@@ -488,7 +488,7 @@ namespace ECG.FileFormat
         private bool IsImage2DICOM()
         {
             var dicomFormat = (DicomImageFormatEnum)Properties.Settings.Default.fileDicomImageFormat;
-            return dicomFormat == DicomImageFormatEnum.BMP || dicomFormat == DicomImageFormatEnum.JPG;
+            return dicomFormat == DicomImageFormatEnum.BMP || dicomFormat == DicomImageFormatEnum.JPEG;
         }
 
         private bool ConvertToPDF(FileListItem item, string targetPath)
@@ -601,7 +601,7 @@ namespace ECG.FileFormat
                 patientID = GetEncodedString(patientInfo.PatientId),
                 patientName = GetEncodedString(patientName),
                 patientDOB = patientInfo.Birthday.ToString(dtFormat),
-                patientSex = patientInfo.Gender == GenderEnum.M ? 'M' : 'F',
+                patientSex = patientInfo.Gender == GenderEnum.Man ? 'M' : 'F',
                 patientHeight = patientInfo.Height > 0 ? patientInfo.Height.ToString() : "",
                 patientWeight = patientInfo.Weight > 0 ? patientInfo.Weight.ToString() : "",
                 patientRace = Utils.RaceLabelFrom(patientInfo.Race),
@@ -771,7 +771,7 @@ namespace ECG.FileFormat
 
         private async Task<StudyStatusEnum> ExportFileToWebServer(List<string> files, CancellationToken token)
         {
-            StudyStatusEnum status = StudyStatusEnum.Success;
+            StudyStatusEnum status = StudyStatusEnum.Sent;
             string url = Properties.Settings.Default.webServerURL;
             string folder = Properties.Settings.Default.webServerSharedFolder;
             string id = Properties.Settings.Default.webServerID;
@@ -783,7 +783,7 @@ namespace ECG.FileFormat
             {
                 if (token.IsCancellationRequested)
                 {
-                    status = StudyStatusEnum.CancelledSending;
+                    status = StudyStatusEnum.SendAborted;
                     break;
                 }
                 var resultStatus = await PostXML4Brivonex(url + folder, id, passwd, file, token);
@@ -793,7 +793,7 @@ namespace ECG.FileFormat
                 // failed. The file has already been deleted.
                 if (resultStatus != HttpStatusCode.OK)
                 {
-                    status = StudyStatusEnum.Fail;
+                    status = StudyStatusEnum.SendFail;
                     break;
                 }
             }
@@ -875,7 +875,7 @@ namespace ECG.FileFormat
 
         private StudyStatusEnum ExportFileToEMR(List<string> files, CancellationToken token)
         {
-            StudyStatusEnum status = StudyStatusEnum.Success;
+            StudyStatusEnum status = StudyStatusEnum.Sent;
             string host = Properties.Settings.Default.emrIP;
             string folder = Properties.Settings.Default.emrSharedFolder;
             string url = host + folder;
@@ -887,7 +887,7 @@ namespace ECG.FileFormat
             {
                 if (token.IsCancellationRequested)
                 {
-                    status = StudyStatusEnum.CancelledSending;
+                    status = StudyStatusEnum.SendAborted;
                     break;
                 }
                 // Only the last file's copy result survives. An earlier failure is overwritten by
@@ -926,7 +926,7 @@ namespace ECG.FileFormat
 
         private StudyStatusEnum ExportFileToGDT(List<string> files, FileListItem studyFile, CancellationToken token)
         {
-            StudyStatusEnum resultStatus = StudyStatusEnum.Success;
+            StudyStatusEnum resultStatus = StudyStatusEnum.Sent;
             // ComposeGdtRecord always returns true, so a record is always sent.
             if (ComposeGdtRecord(out GDT.GdtRecordWriter record, studyFile, files))
             {
@@ -934,7 +934,7 @@ namespace ECG.FileFormat
                 // A cancel request overrides whatever status the session returned.
                 if (token.IsCancellationRequested)
                 {
-                    resultStatus = StudyStatusEnum.CancelledSending;
+                    resultStatus = StudyStatusEnum.SendAborted;
                 }
             }
             try

@@ -47,13 +47,13 @@ namespace ECG.FileFormat
             imageComboItem_RAW.Visibility = Visibility.Hidden;
         }
         /// <summary>
-        /// Only the image format and window width/center are locked for User and Nurse roles;
+        /// Only the image format and window width/center are locked for the Technician role;
         /// server and export choices stay editable for them.
         /// </summary>
         private void SetUserRestriction()
         {
             // User 사용 윈도우를 보는 유저는 사용자 권한 제한해서 UI 표시
-            if (ECGModule.User.Role == CommonLibs.UserRoleEnum.User || ECGModule.User.Role == CommonLibs.UserRoleEnum.Nurse)
+            if (ECGModule.User.Role == CommonLibs.UserRoleEnum.Technician)
             {
                 imageFormatComboBox.IsEnabled = false;
                 windowWidthTextBox.IsEnabled = false;

@@ -116,7 +116,7 @@ namespace ECG.Print
 			LabelPatinetID.Text = patientInfo?.PatientId;
 			LabelPatinetAge.Content = (((patientInfo?.Age) >= 0) ? string.Format("{0} {1}", patientInfo?.Age, PrintService.AgeUnitString(
 				(CommonLibs.AgeEnum)patientInfo?.AgeUnit)) : "");
-			LabelPatinetGender.Content = patientInfo != null && patientInfo.Gender != CommonLibs.GenderEnum.UNKNOWN ? CommonLibs.Utils.GenderLabelFrom((int)patientInfo?.Gender) : "";
+			LabelPatinetGender.Content = patientInfo != null && patientInfo.Gender != CommonLibs.GenderEnum.None ? CommonLibs.Utils.GenderLabelFrom((int)patientInfo?.Gender) : "";
 			// patientInfo must not be null here. Negative height or weight means unknown and
 			// yields an empty string instead of a value.
 			double height = Math.Max(0.0, (double)patientInfo?.Height);
@@ -147,7 +147,7 @@ namespace ECG.Print
 			var parameter = File.GetHRVParameter();
 
 			// parameter
-			if (_study.Period > CommonLibs.StudyPeriodEnum.PERIOD_10S)
+			if (_study.Period > CommonLibs.RecordPeriodEnum._10S)
 			{
 				if (Options.HRVParameter)
 				{
@@ -230,10 +230,10 @@ namespace ECG.Print
 			LabelFilter.Content += filter.Muscle ? "On" : "Off";
 			// Mirrors the speed and gain forced in RenderWaves so the footer matches the drawn
 			// strips.
-			if (_study.Period > CommonLibs.StudyPeriodEnum.PERIOD_10S)
-				LabelSpeedGain.Content = CommonLibs.Utils.LabelFrom(CommonLibs.SignalGainEnum.GAIN10MM) + ", " + CommonLibs.Utils.LabelFrom(CommonLibs.PaperSpeedEnum.SPEED25);
+			if (_study.Period > CommonLibs.RecordPeriodEnum._10S)
+				LabelSpeedGain.Content = CommonLibs.Utils.LabelFrom(CommonLibs.SignalGainEnum.In10mm) + ", " + CommonLibs.Utils.LabelFrom(CommonLibs.PaperSpeedEnum.In25mm);
 			else
-				LabelSpeedGain.Content = CommonLibs.Utils.LabelFrom(Options.Gain) + ", " + CommonLibs.Utils.LabelFrom(CommonLibs.PaperSpeedEnum.SPEED50);
+				LabelSpeedGain.Content = CommonLibs.Utils.LabelFrom(Options.Gain) + ", " + CommonLibs.Utils.LabelFrom(CommonLibs.PaperSpeedEnum.In50mm);
 
 			var deviceInfo = File.GetDeviceInfo();
 			LabelModelCompany.Content = deviceInfo.Model + ", " + deviceInfo.Company;
@@ -247,14 +247,14 @@ namespace ECG.Print
 			var offsetY = _waveOffsetY[(int)_study.Period];
 			// Strip length in seconds; it must match the speed and gain forced below and the
 			// footer text.
-			var duration = _study.Period > CommonLibs.StudyPeriodEnum.PERIOD_10S ? 20 : 10;
+			var duration = _study.Period > CommonLibs.RecordPeriodEnum._10S ? 20 : 10;
 			var lead = Options.Lead;
 			var gain = Options.Gain;
-			var speed = CommonLibs.PaperSpeedEnum.SPEED50;
-			if (_study.Period > CommonLibs.StudyPeriodEnum.PERIOD_10S)
+			var speed = CommonLibs.PaperSpeedEnum.In50mm;
+			if (_study.Period > CommonLibs.RecordPeriodEnum._10S)
 			{
-				speed = CommonLibs.PaperSpeedEnum.SPEED25;
-				gain = CommonLibs.SignalGainEnum.GAIN10MM;
+				speed = CommonLibs.PaperSpeedEnum.In25mm;
+				gain = CommonLibs.SignalGainEnum.In10mm;
 			}
 
 			// get waveform
@@ -315,7 +315,7 @@ namespace ECG.Print
 			// The first strip shows clock time; later strips show offsets from it.
 			if (index == 0)
 				return _study.RecordTime.ToString("HH:mm:ss");
-			if (_study.Period > (CommonLibs.StudyPeriodEnum.PERIOD_10S))
+			if (_study.Period > (CommonLibs.RecordPeriodEnum._10S))
 			{
 				// Each long-recording strip covers 20 s, so only every third strip lands on a
 				// whole minute. Index 3 gives "+1min"; indices 1 and 2 give an empty stamp.
