@@ -417,4 +417,13 @@ namespace CommonLibs
         Tree = 0x0000000a,
         Ndscontainer = 0x0000000b
     };
+    /// <summary>
+    /// The gdtWorkType setting: Server (0) polls the GDT folder; MWK (1, shown as "Client")
+    /// fetches the worklist records on request.
+    /// </summary>
+    public enum GdtWorkTypeEnum
+    {
+        Server,
+        MWK,
+    }
 }

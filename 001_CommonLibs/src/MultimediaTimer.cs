@@ -29,3 +29,49 @@ namespace CommonLibs
         uint rsv1,
         uint rsv2);
 }
+
+namespace CommonLibs
+{
+    /// <summary>
+    /// A periodic timer on winmm's multimedia timer: Elapsed is raised every Interval
+    /// milliseconds on the timer's own thread.
+    /// </summary>
+    public class MultimediaTimer
+    {
+        private const uint TIME_PERIODIC = 1;
+
+        // Kept referenced while the timer runs, so the collector does not free the callback.
+        private readonly MultimediaTimerCallback _callback;
+        private uint _timerId;
+        private uint _userCtx;
+
+        public event System.EventHandler Elapsed;
+
+        public uint Interval { get; set; }
+
+        public bool IsRunning => _timerId != 0;
+
+        public MultimediaTimer(uint interval)
+        {
+            Interval = interval;
+            _callback = (uint id, uint msg, ref uint userCtx, uint rsv1, uint rsv2) => Elapsed?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        public void Start()
+        {
+            if (_timerId == 0)
+            {
+                _timerId = NativeMethods.TimeSetEvent(Interval, 1, _callback, ref _userCtx, TIME_PERIODIC);
+            }
+        }
+
+        public void Stop()
+        {
+            if (_timerId != 0)
+            {
+                NativeMethods.TimeKillEvent(_timerId);
+                _timerId = 0;
+            }
+        }
+    }
+}

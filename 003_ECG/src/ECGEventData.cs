@@ -64,16 +64,17 @@ namespace ECG
     }
     public sealed class EventStoreFunctions : FunctionsBase<long, ECGEventData, EventStoreInput, EventStoreOutput, Empty>
     {
-        public override void
-            ConcurrentReader(ref long key, ref EventStoreInput input, ref ECGEventData value, ref EventStoreOutput dst) =>
-            SingleReader(ref key, ref input, ref value, ref dst);
+        public override bool
+            ConcurrentReader(ref long key, ref EventStoreInput input, ref ECGEventData value, ref EventStoreOutput dst, ref ReadInfo readInfo) =>
+            SingleReader(ref key, ref input, ref value, ref dst, ref readInfo);
 
-        public override void SingleReader
-            (ref long key, ref EventStoreInput input, ref ECGEventData value, ref EventStoreOutput dst)
+        public override bool SingleReader
+            (ref long key, ref EventStoreInput input, ref ECGEventData value, ref EventStoreOutput dst, ref ReadInfo readInfo)
         {
             // Copies the reference to the stored object, so changes made by callers can reach the
             // cached value until the next Upsert.
             dst = new EventStoreOutput() { data = value };
+            return true;
         }
     }
 }

@@ -124,9 +124,9 @@ namespace ECG
                 UserEvent = Utils.DiagnosisLabelFrom((ArrythmiaEnum)eventEnum),
             };
 
-            // The key is taken before the increment and only advanced on OK. Calls that overlap
+            // The key is taken before the increment and only advanced on success. Calls that overlap
             // can read the same key, and the later Upsert overwrites the earlier one.
-            if (_session.Upsert(Interlocked.Read(ref _latestKey), data) == Status.OK)
+            if (_session.Upsert(Interlocked.Read(ref _latestKey), data).IsCompletedSuccessfully)
             {
                 Interlocked.Increment(ref _latestKey);
 
@@ -138,10 +138,21 @@ namespace ECG
             }
         }
 
+        /// <summary>
+        /// Reads through the by-reference overload: under Mono the tuple-returning Read of the
+        /// netstandard build is not found at run time.
+        /// </summary>
+        private static (Status, EventStoreOutput) Read(long key)
+        {
+            EventStoreOutput output = null;
+            var status = _session.Read(ref key, ref output);
+            return (status, output);
+        }
+
         public void UpdateEvent(long key, string eventData)
         {
-            (Status status, EventStoreOutput output) = _session.Read(key);
-            if (status == Status.OK)
+            (Status status, EventStoreOutput output) = Read(key);
+            if (status.Found)
             {
                 output.data.UserEvent = eventData;
                 _session.Upsert(key, output.data);
@@ -150,8 +161,8 @@ namespace ECG
 
         public void DeleteEvent(long key)
         {
-            (Status status, _) = _session.Read(key);
-            if (status == Status.OK)
+            (Status status, _) = Read(key);
+            if (status.Found)
             {
                 _session.Delete(key);
             }
@@ -170,16 +181,16 @@ namespace ECG
                 // the loop it points at the oldest record still inside the 30-minute window.
                 for (long i = latestIdx - 1; i > -1; i--)
                 {
-                    (Status status, EventStoreOutput output) = _session.Read(i);
+                    (Status status, EventStoreOutput output) = Read(i);
 
-                    if (status == Status.OK)
+                    if (status.Found)
                     {
                         // Records older than 30 minutes before the reference time are deleted. For
                         // example, with a reference of 10:45, anything before 10:15 goes.
                         if (output.data.TimeStamp < (time - marginDataLength))
                         {
                             status = _session.Delete(i);
-                            if (status != Status.OK)
+                            if (!status.IsCompletedSuccessfully)
                             {
                                 break;
                             }
@@ -187,7 +198,7 @@ namespace ECG
                         }
                         _oldestKey = i;
                     }
-                    else if (status == Status.ERROR)
+                    else if (status.IsFaulted)
                     {
                         break;
                     }
@@ -208,9 +219,9 @@ namespace ECG
             {
                 for (long i = _oldestKey; i < _latestKey; i++)
                 {
-                    (Status status, EventStoreOutput output) = _session.Read(i);
+                    (Status status, EventStoreOutput output) = Read(i);
 
-                    if (status == Status.OK)
+                    if (status.Found)
                     {
                         if (startTime <= output.data.TimeStamp && output.data.TimeStamp <= endTime)
                         {
@@ -218,7 +229,7 @@ namespace ECG
                             list.Add(output.data);
                         }
                     }
-                    else if (status == Status.ERROR)
+                    else if (status.IsFaulted)
                     {
                         break;
                     }
@@ -239,9 +250,9 @@ namespace ECG
             {
                 for (long i = _oldestKey; i < _latestKey; i++)
                 {
-                    (Status status, EventStoreOutput output) = _session.Read(i);
+                    (Status status, EventStoreOutput output) = Read(i);
 
-                    if (status == Status.OK)
+                    if (status.Found)
                     {
                         if (startSeqNo <= output.data.SeqNo && output.data.SeqNo < endSeqNo)
                         {
@@ -249,7 +260,7 @@ namespace ECG
                             list.Add(output.data);
                         }
                     }
-                    else if (status == Status.ERROR)
+                    else if (status.IsFaulted)
                     {
                         break;
                     }
@@ -267,9 +278,9 @@ namespace ECG
             {
                 for (long i = _oldestKey; i < _latestKey; i++)
                 {
-                    (Status status, EventStoreOutput output) = _session.Read(i);
+                    (Status status, EventStoreOutput output) = Read(i);
 
-                    if (status == Status.OK)
+                    if (status.Found)
                     {
                         if (startTime <= output.data.TimeStamp && output.data.TimeStamp <= endTime)
                         {
@@ -279,7 +290,7 @@ namespace ECG
                             }
                         }
                     }
-                    else if (status == Status.ERROR)
+                    else if (status.IsFaulted)
                     {
                         break;
                     }
@@ -295,9 +306,9 @@ namespace ECG
             {
                 for (long i = _oldestKey; i < _latestKey; i++)
                 {
-                    (Status status, EventStoreOutput output) = _session.Read(i);
+                    (Status status, EventStoreOutput output) = Read(i);
 
-                    if (status == Status.OK)
+                    if (status.Found)
                     {
                         if (predicate(output.data.ArrythmiaEvent))
                         {
