@@ -7,12 +7,52 @@ using CommonLibs;
 using ECG;
 using ECG.BAL;
 using Xunit;
+using Xunit.Abstractions;
 using Settings = ECG.Properties.Settings;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Tests.UnloadLast", "Tests")]
 
 namespace Tests
 {
     [Collection("Settings")]
     public class PipelineTests
+    {
+        [Fact]
+        public void CalcHRCountsAKnownRate()
+        {
+            // 75 bpm: a sharp 1 mV spike every 400 samples, fed twice so the detector has learned
+            for (var n = 0; n < 500 * 20; n++)
+            {
+                var v = n % 400 < 10 ? 1000 * (5 - Math.Abs(n % 400 - 5)) / 5 : 0;
+                CalcHR.Calculate(v, v);
+            }
+            Assert.InRange(CalcHR.HR, 72, 78);
+        }
+
+        [Fact]
+        public void DSP500KeepsEachChannelsOwnState()
+        {
+            var dsp = new DSP500();
+            var settings = new FilterSettings { BaseFilter = DspBaseFilterEnum._1Hz };
+            var frame = new int[2];
+            for (var n = 0; n < 2000; n++)
+            {
+                frame[0] = 1000;                    // a constant offset on channel 0 is removed
+                frame[1] = n % 2 == 0 ? 500 : -500; // a fast swing on channel 1 passes
+                dsp.MultiChannel(frame, settings);
+            }
+            Assert.InRange(frame[0], -5, 5);
+            Assert.InRange(Math.Abs(frame[1]), 480, 520);
+        }
+    }
+
+    /// <summary>
+    /// ECGModule.Unload closes the stores and the database for good, so this collection runs
+    /// last (see UnloadLast).
+    /// </summary>
+    [Collection("Unload")]
+    public class ModuleLoadTests
     {
         [Fact]
         public void LoadRunsDemoFramesThroughToTheStores()
@@ -43,33 +83,13 @@ namespace Tests
                 Settings.Default.displayDemo = false;
             }
         }
+    }
 
-        [Fact]
-        public void CalcHRCountsAKnownRate()
+    public class UnloadLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
         {
-            // 75 bpm: a sharp 1 mV spike every 400 samples, fed twice so the detector has learned
-            for (var n = 0; n < 500 * 20; n++)
-            {
-                var v = n % 400 < 10 ? 1000 * (5 - Math.Abs(n % 400 - 5)) / 5 : 0;
-                CalcHR.Calculate(v, v);
-            }
-            Assert.InRange(CalcHR.HR, 72, 78);
-        }
-
-        [Fact]
-        public void DSP500KeepsEachChannelsOwnState()
-        {
-            var dsp = new DSP500();
-            var settings = new FilterSettings { BaseFilter = DspBaseFilterEnum._1Hz };
-            var frame = new int[2];
-            for (var n = 0; n < 2000; n++)
-            {
-                frame[0] = 1000;                    // a constant offset on channel 0 is removed
-                frame[1] = n % 2 == 0 ? 500 : -500; // a fast swing on channel 1 passes
-                dsp.MultiChannel(frame, settings);
-            }
-            Assert.InRange(frame[0], -5, 5);
-            Assert.InRange(Math.Abs(frame[1]), 480, 520);
+            return collections.OrderBy(c => c.DisplayName == "Unload" ? 1 : 0);
         }
     }
 }
