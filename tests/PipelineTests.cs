@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -28,6 +29,10 @@ namespace Tests
                 CalcHR.Calculate(v, v);
             }
             Assert.InRange(CalcHR.HR, 72, 78);
+            // no beats for five seconds: no rate
+            for (var n = 0; n < 500 * 5; n++)
+                CalcHR.Calculate(0, 0);
+            Assert.Equal(0, CalcHR.HR);
         }
 
         [Fact]
@@ -54,34 +59,51 @@ namespace Tests
     [Collection("Unload")]
     public class ModuleLoadTests
     {
-        [Fact]
-        public void LoadRunsDemoFramesThroughToTheStores()
+        private static Process Start(string file, string arguments)
         {
-            Settings.Default.displayDemo = true;
+            return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
+        }
+
+        [Fact]
+        public void LoadRunsModuleFramesThroughToTheStores()
+        {
+            // The module's port: a pseudo-terminal pair, one end where the detector looks for it,
+            // the other played by the module stand-in.
+            var link = "/tmp/tyr-module-" + Process.GetCurrentProcess().Id;
+            var socat = Start("socat", $"pty,raw,echo=0,link=/dev/ttyUSB97 pty,raw,echo=0,link={link}");
+            for (var i = 0; i < 50 && !File.Exists(link); i++) Thread.Sleep(100);
+            var stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/tyr_module.py");
+            var module = Start("python3", $"{stubs} {link} --event-at 4 --pause-at 6 --seconds 30");
+            Settings.Default.displayDemo = false;
             var waves = 0;
             var leadStatus = 0;
             var heartRate = 0;
-            ECGModule.Dispatcher.DispatchWaveData += w => { if (w.IsValid && w.Samples == 20) Interlocked.Increment(ref waves); };
+            ECGModule.Dispatcher.DispatchWaveData += w => { if (w.IsValid) Interlocked.Increment(ref waves); };
             ECGModule.Dispatcher.DispatchLeadStatus += (lead, sat) => Interlocked.Increment(ref leadStatus);
-            ECGModule.Dispatcher.DispatchHeartRate += hr => heartRate = hr;
-            ECGModule.Load();
+            ECGModule.Dispatcher.DispatchHeartRate += hr => { if (hr > 0) heartRate = hr; };
+            var disclosure = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BIONET/TYR/DISCLOSURE/disclosure.bin");
             try
             {
-                ECGModule.Dispatcher.AcquireStatus(0, 0, true);
-                Thread.Sleep(6000);
+                ECGModule.Load();
+                for (var i = 0; i < 150 && Settings.Default.selectedPort.Length == 0; i++) Thread.Sleep(100);
+                Assert.Equal("/dev/ttyUSB97", Settings.Default.selectedPort);
+                Thread.Sleep(12000);
                 Assert.True(waves > 100, $"{waves} live buffers");
                 Assert.True(leadStatus >= 4);
                 Assert.True(heartRate >= 55 && heartRate <= 65, $"heart rate {heartRate}");
-                var disclosure = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"\BIONET\TYR\DISCLOSURE\".Trim('\\'), "disclosure.bin");
-                Assert.True(new FileInfo(disclosure.Replace('\\', '/')).Length >= 4 * (17 + 25 + 2 * 12 * 500 * 4));
+                Assert.Equal("1.2", ECGModule.GetP1Version());
+                Assert.True(new FileInfo(disclosure).Length >= 4 * (17 + 25 + 2 * 12 * 500 * 4));
                 ECGModule.EStore.GetEvents(a => true, DateTime.Now.AddSeconds(1), out List<ECGEventLabel> events);
                 Assert.Contains(events, e => e.Event == Utils.DiagnosisLabelFrom(ArrythmiaEnum.User));
+                Assert.Contains(events, e => e.Event == Utils.DiagnosisLabelFrom(ArrythmiaEnum.Pause));
             }
             finally
             {
                 ECGModule.Unload();
-                Settings.Default.displayDemo = false;
+                module.Kill();
+                socat.Kill();
             }
+            Assert.False(Directory.Exists(Path.GetDirectoryName(disclosure)));
         }
     }
 
