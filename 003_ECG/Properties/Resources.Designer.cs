@@ -198,5 +198,101 @@ namespace ECG.Properties {
                 return ResourceManager.GetString("COMMENTS", resourceCulture);
             }
         }
+
+        internal static string G100 {
+            get {
+                return ResourceManager.GetString("G100", resourceCulture);
+            }
+        }
+
+        internal static string G101 {
+            get {
+                return ResourceManager.GetString("G101", resourceCulture);
+            }
+        }
+
+        internal static string G102 {
+            get {
+                return ResourceManager.GetString("G102", resourceCulture);
+            }
+        }
+
+        internal static string G103 {
+            get {
+                return ResourceManager.GetString("G103", resourceCulture);
+            }
+        }
+
+        internal static string G110 {
+            get {
+                return ResourceManager.GetString("G110", resourceCulture);
+            }
+        }
+
+        internal static string G111 {
+            get {
+                return ResourceManager.GetString("G111", resourceCulture);
+            }
+        }
+
+        internal static string G120 {
+            get {
+                return ResourceManager.GetString("G120", resourceCulture);
+            }
+        }
+
+        internal static string G130 {
+            get {
+                return ResourceManager.GetString("G130", resourceCulture);
+            }
+        }
+
+        internal static string G131 {
+            get {
+                return ResourceManager.GetString("G131", resourceCulture);
+            }
+        }
+
+        internal static string G140 {
+            get {
+                return ResourceManager.GetString("G140", resourceCulture);
+            }
+        }
+
+        internal static string G150 {
+            get {
+                return ResourceManager.GetString("G150", resourceCulture);
+            }
+        }
+
+        internal static string G151 {
+            get {
+                return ResourceManager.GetString("G151", resourceCulture);
+            }
+        }
+
+        internal static string G152 {
+            get {
+                return ResourceManager.GetString("G152", resourceCulture);
+            }
+        }
+
+        internal static string G160 {
+            get {
+                return ResourceManager.GetString("G160", resourceCulture);
+            }
+        }
+
+        internal static string G161 {
+            get {
+                return ResourceManager.GetString("G161", resourceCulture);
+            }
+        }
+
+        internal static string G162 {
+            get {
+                return ResourceManager.GetString("G162", resourceCulture);
+            }
+        }
     }
 }

@@ -291,7 +291,7 @@ namespace ECG.Print
 				// pacemaker
 				if (_pacemakerDisplay)
 				{
-					var pacemakers = File.GetPaceMakers(waveData.PaceMakerSampling, duration, i + pageNum * 30);
+					var pacemakers = File.GetPaceMakers(waveData.PaceMakerSampling, (i + pageNum * 30) * duration, duration);
 					wave.DrawPaceMaker(pacemakers);
 				}
 				wave.MakeGuideLine();
