@@ -36,17 +36,32 @@ namespace ECGApp
         }
 
         /// <summary>
-        /// With single sign-on the program runs without an account, with the built-in
-        /// administrator's role (Anonymous: no UserTable row).
+        /// With single sign-on, or while no account exists, the program runs without an account,
+        /// with the built-in administrator's role (Anonymous: no UserTable row). Otherwise the
+        /// user picks a name and passes PasswordWindow against its stored password.
         /// </summary>
         private static bool SignIn()
         {
-            if (ECGSettings.IsSingleSignOn)
+            var db = SecureSQLite3Interface.GetInstance();
+            if (ECGSettings.IsSingleSignOn || db.ReadRecordCountFrom("UserTable") == 0)
             {
                 ECGModule.User = new User { Name = "", Role = UserRoleEnum.Anonymous };
                 return true;
             }
-            return false;
+            var names = new SignInWindow();
+            if (names.ShowDialog() != true)
+            {
+                return false;
+            }
+            var user = db.ReadUserInfo(names.UserName);
+            var password = new PasswordWindow { RealPassword = user.Password };
+            password.ShowDialog();
+            if (!password.IsPassed)
+            {
+                return false;
+            }
+            ECGModule.User = user;
+            return true;
         }
     }
 }

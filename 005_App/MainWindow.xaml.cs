@@ -1,4 +1,6 @@
 using System.Windows;
+using ECG;
+using ECG.FileFormat;
 
 namespace ECGApp
 {
@@ -11,6 +13,21 @@ namespace ECGApp
         public MainWindow()
         {
             InitializeComponent();
+        }
+
+        private void ecgSetupButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainFrame.Navigate(new ECGSetupPage());
+        }
+
+        private void fileSetupButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainFrame.Navigate(new FileSetupPage());
+        }
+
+        private void systemSetupButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainFrame.Navigate(new SystemSetupPage());
         }
     }
 }

@@ -49,6 +49,14 @@ namespace ECG
         {
             InitializeComponent();
             InitializeTheme();
+            ComboBoxFill.Fill(preAcquisitionComboBox, 11, i => i == 0 ? "Off" : $"{i} sec");
+            ComboBoxFill.Fill(baseComboBox, 4, CommonLibs.Utils.BaseString);
+            ComboBoxFill.Fill(acComboBox, 3, CommonLibs.Utils.ACString);
+            ComboBoxFill.Fill(lpfComboBox, 4, CommonLibs.Utils.LPFString);
+            ComboBoxFill.Fill<CommonLibs.RealTimeAnalysisEnum>(muscleComboBox);
+            ComboBoxFill.Fill<CommonLibs.LevelAnalysisEnum>(levelComboBox);
+            ComboBoxFill.Fill<CommonLibs.STAnalysisEnum>(stAnalysisComboBox);
+            ComboBoxFill.Fill<CommonLibs.RealTimeAnalysisEnum>(realtimeComboBox);
 
             this.Loaded += ECGSetupPage_Loaded;
             this.Unloaded += ECGSetupPage_Unloaded;

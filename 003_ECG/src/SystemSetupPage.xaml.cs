@@ -30,6 +30,18 @@ namespace ECG
             _isVet = isVet;
             InitializeComponent();
             InitializeTheme();
+            ComboBoxFill.Fill(dateFormatBox, 3, Utils.DateString);
+            ComboBoxFill.Fill(cbRace, 3, i => Utils.RaceLabelFrom((RaceEnum)i));
+            ComboBoxFill.Fill(languageBox, 13, Utils.LanguageString);
+            ComboBoxFill.Fill(startPageBox, 5, Utils.StartPageString);
+            ComboBoxFill.Fill(autoReturnBox, 3, Utils.AutoReturnPageString);
+            ComboBoxFill.Fill<HeightEnum>(heightUnitBox);
+            ComboBoxFill.Fill<WeightEnum>(weightUnitBox);
+            ComboBoxFill.Fill<RemoveOldFileEnum>(removeOldFileBox);
+            ComboBoxFill.Fill<LeadNotationEnum>(leadNotationBox);
+            ComboBoxFill.Fill(standbyBox, 4, Utils.TimeString);
+            ComboBoxFill.Fill(shutdownBox, 4, Utils.TimeString);
+            ComboBoxFill.Fill(ssoBox, 2, i => i == 0 ? "SSO On" : "SSO Off");
 
             Loaded += SystemSetupPage_Loaded;
             Unloaded += SystemSetupPage_Unloaded;

@@ -25,6 +25,9 @@ namespace ECG.FileFormat
         {
             InitializeComponent();
             InitializeTheme();
+            ComboBoxFill.Fill(formatComboBox, 8, i => CommonLibs.Utils.FileFormatString((CommonLibs.FileFormatEnum)i), (int)CommonLibs.FileFormatEnum.XML);
+            ComboBoxFill.Fill(imageFormatComboBox, 4, CommonLibs.Utils.DicomImageString, (int)CommonLibs.DicomImageFormatEnum.RAW);
+            (Properties.Settings.Default.fileDicomRGB == 1 ? dicomBGRButton : dicomRGBButton).IsChecked = true;
             Loaded += FileSetupPage_Loaded;
             Unloaded += FileSetupPage_Unloaded;
         }
