@@ -695,7 +695,7 @@ namespace ECG
                     _viewGrids[viewNo][i / 6].Children.Add(
                         NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile,
                             i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf,
-                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single)));
+                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single)));
                 }
                 _viewGrids[viewNo][4].Children.Add(
                     NewWaveControl(_lead, 29, 5, restingFile, DataMode.Full, GuideSettings.Single));
@@ -710,7 +710,7 @@ namespace ECG
                 {
                     _viewGrids[viewNo][i / 6].Children.Add(
                         NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, longtermFile,
-                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single),
+                            (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single),
                             _startTime[viewNo], (int)(500.0 * _timeSpanOnView) / 2));
                 }
                 _timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView / 2.0);
@@ -770,7 +770,7 @@ namespace ECG
                 _viewGrids[viewNo][i / 6].Children.Add(
                     NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, file,
                         i > 5 ? DataMode.SecondQuard : DataMode.FirstQuard,
-                        (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double: GuideSettings.Single)));
+                        (i > 5 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Multi: GuideSettings.Single)));
             }
             _viewGrids[viewNo][4].Children.Add(
                 NewWaveControl(_lead, 29, 5, file, DataMode.Full, GuideSettings.Single));
@@ -792,7 +792,7 @@ namespace ECG
                 _viewGrids[viewNo][i / 3].Children.Add(
                     NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, 
                         DataMode.Beat,
-                        (i > 2 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Double : GuideSettings.Single)));
+                        (i > 2 ? GuideSettings.None : _gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single)));
             }
         }
 

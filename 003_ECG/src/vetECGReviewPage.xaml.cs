@@ -609,7 +609,7 @@ namespace ECG
                 RestingFile restingFile = file as RestingFile;
                 for (int i = 0; i < 12; i++)
                 {
-                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile, i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
+                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4 - 1, 4, restingFile, i > 5 ? DataMode.SecondHalf : DataMode.FirstHalf, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single));
                 }
                 _viewGrids[viewNo][4].Children.Add(NewWaveControl(_lead, 29, 5, restingFile, DataMode.Full, GuideSettings.Single));
             }
@@ -618,7 +618,7 @@ namespace ECG
                 LongtermFile higtermFile = file as LongtermFile;
                 for (int i = 0; i < 12; i++)
                 {
-                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, higtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
+                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, higtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
                 }
                 _timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView / 2);
             }
@@ -660,7 +660,7 @@ namespace ECG
             if (file == null) return;
             for (int i = 0; i < 6; i++)
             {
-                _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4.5 - 1, 4, file, DataMode.Full, this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
+                _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i % 6 + 1) * 4.5 - 1, 4, file, DataMode.Full, this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single));
             }
             // The seventh lead continues the 4.5-unit spacing at 30.5.
             _viewGrids[viewNo][4].Children.Add(NewWaveControl(6, 30.5d, 5, file, DataMode.Full, GuideSettings.Single));
@@ -676,7 +676,7 @@ namespace ECG
                 // i / 3 puts leads 0 to 2 in column 0, leads 3 to 5 in column 1 and lead 6 in
                 // column 2. Only the first column draws gain guides. Baselines fall at 4, 9 and 14
                 // units.
-                _viewGrids[viewNo][i / 3].Children.Add(NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, DataMode.Beat, i > 2 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Two : GuideSettings.One));
+                _viewGrids[viewNo][i / 3].Children.Add(NewWaveControl(i, (i % 3 + 1) * 5 - 1, 5, file, DataMode.Beat, i > 2 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single));
             }
         }
 

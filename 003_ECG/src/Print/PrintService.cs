@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using CommonLibs;
+using Database;
+using ECG.FileFormat;
+
+namespace ECG.Print
+{
+    /// <summary>
+    /// The print settings a report is drawn with.
+    /// </summary>
+    public class PrintOptions
+    {
+        public int PaperSize { get; set; } = Properties.Settings.Default.pageSize;
+        public bool MaskingHospital { get; set; } = Properties.Settings.Default.maskingHospital;
+        public bool MaskingPatient { get; set; } = Properties.Settings.Default.maskingPatient;
+        public bool HRVParameter { get; set; } = Properties.Settings.Default.printHRV;
+        public bool Interpretation { get; set; } = Properties.Settings.Default.printInterpretation;
+        public bool CapitalLetter { get; set; } = Properties.Settings.Default.printCapslock;
+        public bool Comments { get; set; } = Properties.Settings.Default.printComments;
+        public int Lead { get; set; } = Properties.Settings.Default.longtermLead;
+        public SignalGainEnum Gain { get; set; } = (SignalGainEnum)Properties.Settings.Default.ecgGain;
+    }
+
+    /// <summary>
+    /// Lays out a long-term study's report pages (DocumentLongterm, 30 strips of 20 s a page) and
+    /// prints them, renders them to bitmaps, or writes them to a PDF.
+    /// </summary>
+    public class PrintService
+    {
+        private readonly bool _isVet;
+
+        public PrintService(bool isVet)
+        {
+            _isVet = isVet;
+        }
+
+        public static string AgeUnitString(AgeEnum unit)
+        {
+            return Utils.CalendarUnit(unit);
+        }
+
+        /// <summary>
+        /// Prints the study's report pages on the printer the user picks.
+        /// </summary>
+        public void Print(StudyListItem item)
+        {
+            var dialog = new PrintDialog();
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+            var document = new FixedDocument();
+            foreach (var page in RenderPages(item.FileName))
+            {
+                var fixedPage = new FixedPage { Width = page.Width, Height = page.Height };
+                fixedPage.Children.Add(page);
+                document.Pages.Add(new PageContent { Child = fixedPage });
+            }
+            dialog.PrintDocument(document.DocumentPaginator, Path.GetFileName(item.FileName));
+        }
+
+        public List<RenderTargetBitmap> MakePreviewBitmaps(FileListItem item)
+        {
+            var bitmaps = new List<RenderTargetBitmap>();
+            foreach (var page in RenderPages(item.FileName))
+            {
+                bitmaps.Add(Utils.GetBitmapFrom(page));
+            }
+            return bitmaps;
+        }
+
+        private IEnumerable<DocumentLongterm> RenderPages(string fileName)
+        {
+            var file = new LongtermFile();
+            using (var stream = File.OpenRead(fileName))
+            {
+                file.ReadStream(stream);
+            }
+            var options = new PrintOptions();
+            var paper = Utils.GetPaperSizeLandscape(options.PaperSize);
+            var strips = (int)Math.Ceiling(Utils.SecondsFrom(file.GetStudyInfo().Period) / 20.0);
+            var total = Math.Max(1, (strips + 29) / 30);
+            for (var page = 0; page < total; page++)
+            {
+                var document = new DocumentLongterm { File = file, Options = options, CurrentPage = page, TotalPages = total, IsVet = _isVet, Width = paper.Width, Height = paper.Height };
+                document.RenderPage(page);
+                document.Measure(paper);
+                document.Arrange(new Rect(paper));
+                document.UpdateLayout();
+                yield return document;
+            }
+        }
+    }
+}
