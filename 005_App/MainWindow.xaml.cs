@@ -1,4 +1,9 @@
+using System.Data;
+using System.IO;
+using System.Linq;
 using System.Windows;
+using CommonLibs;
+using Database;
 using ECG;
 using ECG.FileFormat;
 using ECG.Print;
@@ -34,6 +39,11 @@ namespace ECGApp
             {
                 return;
             }
+            if (chooser.Export)
+            {
+                Export(chooser);
+                return;
+            }
             IPrintMenu page;
             if (chooser.IsVet)
             {
@@ -47,6 +57,45 @@ namespace ECGApp
             }
             page.SetEnable += enable => printButton.IsEnabled = enable;
             mainFrame.Navigate(page);
+        }
+
+        /// <summary>
+        /// Sends the chosen studies to the export target; each study's outcome shows in the
+        /// status text.
+        /// </summary>
+        private void Export(StudyChooser chooser)
+        {
+            var db = ECGModule.DB;
+            var rows = chooser.IsVet
+                ? db.ReadPetStudyRecord("", 0, db.ReadRecordCountFrom("StudyTable"))
+                : db.ReadPatientStudyRecord("", 0, db.ReadRecordCountFrom("StudyTable"));
+            var dateFormat = Utils.GetDateFormat(ECGSettings.DateFormat);
+            var files = new FileCollection();
+            foreach (var study in chooser.Selected)
+            {
+                var row = rows.Tables[0].Rows.Cast<DataRow>().FirstOrDefault(r => r.Field<int>("Key") == chooser.Key && r.Field<string>("RecordFile").Trim() == study.FileName);
+                if (row == null)
+                {
+                    continue;
+                }
+                files.Add(new FileListItem
+                {
+                    Key = chooser.Key,
+                    ID = (chooser.IsVet ? row.Field<string>("PetId") : row.Field<string>("PatientId"))?.Trim(),
+                    FirstName = (chooser.IsVet ? row.Field<string>("Name") : row.Field<string>("FirstName"))?.Trim(),
+                    LastName = (chooser.IsVet ? row.Field<string>("Client") : row.Field<string>("LastName"))?.Trim(),
+                    BirthDate = row.Field<System.DateTime>("Birthday").ToString(dateFormat),
+                    Sex = chooser.IsVet ? "" : Utils.GenderLabelFrom(row.Field<int>("Gender")),
+                    AccessNumber = row.Field<string>("AccessNum")?.Trim(),
+                    FileName = study.FileName,
+                    CreationTime = study.CreationTime,
+                    Period = study.Period,
+                    Id = study.Id,
+                });
+            }
+            var exporter = new FileExporter { FileList = files, RetryQueueControl = (mainFrame.Content as ECGReviewPage)?.retryQueue ?? (mainFrame.Content as VetECGReviewPage)?.retryQueue };
+            exporter.SendStatusHandler += (file, status) => Dispatcher.Invoke(() => statusText.Text = $"{Path.GetFileName(file?.FileName)}: {status}");
+            exporter.Start(StudySendTriggerEnum.ExportButton, chooser.IsVet);
         }
 
         private void printButton_Click(object sender, RoutedEventArgs e)

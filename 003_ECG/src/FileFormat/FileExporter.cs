@@ -275,13 +275,13 @@ namespace ECG.FileFormat
                         ImageFormatEnum encodeFormat = (DicomImageFormatEnum)dicomImageFormat switch
                         {
                             DicomImageFormatEnum.BMP => ImageFormatEnum.BMP,
-                            DicomImageFormatEnum.JPEG => ImageFormatEnum.JPEG,
+                            DicomImageFormatEnum.JPG => ImageFormatEnum.JPEG,
                             _ => ImageFormatEnum.PNG,
                         };
                         string encodeFileExt = (DicomImageFormatEnum)dicomImageFormat switch
                         {
                             DicomImageFormatEnum.BMP => ".bmp",
-                            DicomImageFormatEnum.JPEG => ".jpg",
+                            DicomImageFormatEnum.JPG => ".jpg",
                             _ => ".png",
                         };
                         string convFiles = targetFile + ".dcm";
@@ -488,7 +488,7 @@ namespace ECG.FileFormat
         private bool IsImage2DICOM()
         {
             var dicomFormat = (DicomImageFormatEnum)Properties.Settings.Default.fileDicomImageFormat;
-            return dicomFormat == DicomImageFormatEnum.BMP || dicomFormat == DicomImageFormatEnum.JPEG;
+            return dicomFormat == DicomImageFormatEnum.BMP || dicomFormat == DicomImageFormatEnum.JPG;
         }
 
         private bool ConvertToPDF(FileListItem item, string targetPath)

@@ -9,6 +9,8 @@ using System.Windows.Media.Imaging;
 using CommonLibs;
 using Database;
 using ECG.FileFormat;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
 
 namespace ECG.Print
 {
@@ -74,6 +76,29 @@ namespace ECG.Print
                 bitmaps.Add(Utils.GetBitmapFrom(page));
             }
             return bitmaps;
+        }
+
+        /// <summary>
+        /// Writes the study's report pages to a PDF, one page per report page.
+        /// </summary>
+        public void PrintToPDF(FileListItem item, string path)
+        {
+            using var document = new PdfDocument();
+            foreach (var bitmap in MakePreviewBitmaps(item))
+            {
+                var encoder = new JpegBitmapEncoder { QualityLevel = 90 };
+                encoder.Frames.Add(BitmapFrame.Create(bitmap));
+                using var stream = new MemoryStream();
+                encoder.Save(stream);
+                stream.Position = 0;
+                var page = document.AddPage();
+                page.Width = XUnit.FromPoint(bitmap.PixelWidth * 72.0 / 96.0);
+                page.Height = XUnit.FromPoint(bitmap.PixelHeight * 72.0 / 96.0);
+                using var graphics = XGraphics.FromPdfPage(page);
+                using var image = XImage.FromStream(stream);
+                graphics.DrawImage(image, 0, 0, page.Width.Point, page.Height.Point);
+            }
+            document.Save(path);
         }
 
         private IEnumerable<DocumentLongterm> RenderPages(string fileName)
