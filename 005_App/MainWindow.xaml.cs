@@ -25,6 +25,8 @@ namespace ECGApp
             mainFrame.Navigated += (s, e) =>
             {
                 printButton.IsEnabled = false;
+                var setup = e.Content is ECGSetupPage || e.Content is FileSetupPage || e.Content is SystemSetupPage;
+                defaultButton.Visibility = restoreButton.Visibility = setup ? Visibility.Visible : Visibility.Collapsed;
                 annuciatorHost.Content = e.Content is ECGReviewPage ? _annuciator : e.Content is VetECGReviewPage ? _vetAnnuciator : null;
             };
         }
@@ -96,6 +98,33 @@ namespace ECGApp
             var exporter = new FileExporter { FileList = files, RetryQueueControl = (mainFrame.Content as ECGReviewPage)?.retryQueue ?? (mainFrame.Content as VetECGReviewPage)?.retryQueue };
             exporter.SendStatusHandler += (file, status) => Dispatcher.Invoke(() => statusText.Text = $"{Path.GetFileName(file?.FileName)}: {status}");
             exporter.Start(StudySendTriggerEnum.ExportButton, chooser.IsVet);
+        }
+
+        /// <summary>
+        /// Resets the shown setup page's settings to their defaults.
+        /// </summary>
+        private void defaultButton_Click(object sender, RoutedEventArgs e)
+        {
+            switch (mainFrame.Content)
+            {
+                case ECGSetupPage page: page.SetDefaultSettings(); break;
+                case FileSetupPage page: page.SetDefaultSettings(); break;
+                case SystemSetupPage page: page.SetDefaultSettings(); break;
+            }
+        }
+
+        /// <summary>
+        /// Puts back the shown setup page's settings as they were when it opened, and reopens it
+        /// so its controls show them.
+        /// </summary>
+        private void restoreButton_Click(object sender, RoutedEventArgs e)
+        {
+            switch (mainFrame.Content)
+            {
+                case ECGSetupPage page: page.RestoreSettings(); mainFrame.Navigate(new ECGSetupPage()); break;
+                case FileSetupPage page: page.RestoreSettings(); mainFrame.Navigate(new FileSetupPage()); break;
+                case SystemSetupPage page: page.RestoreSettings(); mainFrame.Navigate(new SystemSetupPage()); break;
+            }
         }
 
         private void printButton_Click(object sender, RoutedEventArgs e)

@@ -33,7 +33,10 @@ namespace Tests
             Assert.Equal(0.25, Utils.ScaleFrom(SignalGainEnum.In2_5mm, 4));
             Assert.Equal(2.0, Utils.ScaleFrom(SignalGainEnum.In20mm, 4));
             Assert.Equal(0.25, Utils.ScaleFrom(SignalGainEnum.InAuto, 4));
-            Assert.Equal(5, (int)SignalGainEnum.InAuto + 1);
+            // the combo boxes list the enums in order, so the stored indexes keep these labels
+            Assert.Equal("25 mm/sec.", Utils.LabelFrom((PaperSpeedEnum)2));
+            Assert.Equal("10.0/5.0 mm/mV", Utils.LabelFrom((SignalGainEnum)4));
+            Assert.Equal(5, Enum.GetValues(typeof(SignalGainEnum)).Length);
         }
 
         [Fact]
@@ -44,6 +47,7 @@ namespace Tests
             Assert.All(periods, p => Assert.Equal(p, Utils.RecordPeriodFrom(Utils.SecondsFrom(p))));
             Assert.Equal(StudyEnum.ECG, Utils.StudyTypeFrom(RecordPeriodEnum._10S));
             Assert.Equal(StudyEnum.LongtermECG, Utils.StudyTypeFrom(RecordPeriodEnum._5M));
+            Assert.Equal("1 min.", Utils.LabelFrom(RecordPeriodEnum._1M));
         }
 
         [Fact]
