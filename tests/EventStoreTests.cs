@@ -58,6 +58,22 @@ namespace Tests
         }
 
         [Fact]
+        public void EventsOlderThanThirtyMinutesArePruned()
+        {
+            var store = ECGEventStore.GetInstance();
+            store.Reset();
+            var old = Wave(1);
+            typeof(ECGWaveData).GetProperty("TimeStamp").GetSetMethod(true).Invoke(old, new object[] { DateTime.Now.AddMinutes(-31) });
+            store.Write((int)ArrythmiaEnum.User, old);
+            Thread.Sleep(200);
+            store.Write((int)ArrythmiaEnum.User, Wave(2));   // prunes against its own time stamp
+            Thread.Sleep(500);
+            store.GetEvents(a => true, DateTime.Now.AddSeconds(1), out List<ECGEventLabel> labels);
+            Assert.Single(labels);
+            store.Reset();
+        }
+
+        [Fact]
         public void DispatcherLatchesAndPhases()
         {
             Settings.Default.displayDemo = true;
