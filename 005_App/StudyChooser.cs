@@ -32,7 +32,6 @@ namespace ECGApp
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Owner = Application.Current.MainWindow;
             _owners.DisplayMemberPath = "Item2";
-            _studies.ItemTemplate = null;
             _studies.DisplayMemberPath = "RecordTime";
             _pets.Click += (s, e) => ListOwners();
             _owners.SelectionChanged += (s, e) => ListStudies();

@@ -96,7 +96,6 @@ namespace Tests
             Settings.Default.gdtFileNameType = 1;
             var folder = NewFolder();
             var request = new GdtRecordWriter();
-            request.SetRecordType(GDT_RECORD_ID.GDT_RECORD_ID_6302);
             request.SetRecordHeader("ECG1", "EMR1");
             request.SetPatient("GDT-REQ", "Eva", "Berg", new DateTime(1985, 7, 8), DATE_FORMAT.DDMMYYYY, (int)GenderEnum.Woman);
             File.WriteAllBytes(Path.Combine(folder, "ECG1EMR1.GDT"), GdtRecordWriter.Latin1.GetBytes(request.ToString()));
@@ -157,7 +156,6 @@ namespace Tests
             var row = SecureSQLite3Interface.GetInstance().ReadWorklistRecord("PatientId='OCX-1'", 0, 10).Tables[0].Rows[0];
             Assert.Equal("77", row["AccessNum"]);
             Assert.Equal((int)GenderEnum.Woman, row["Gender"]);
-            Assert.False(BMSOCX.OCXWorklistReciever.GetInstance().IsStarted);
         }
 
         [Fact]

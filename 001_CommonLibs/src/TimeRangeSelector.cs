@@ -28,18 +28,6 @@ namespace CommonLibs
         private readonly TextBlock _label = new TextBlock { Margin = new Thickness(8, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center };
         private int _position;
 
-        public double RangeValue
-        {
-            get => GetRangeValue(this);
-            set => SetValue(RangeValueProperty, value);
-        }
-
-        public int MaximumValue
-        {
-            get => GetMaximumValue(this);
-            set => SetValue(MaximumValueProperty, value);
-        }
-
         public int Position
         {
             get => _position;
@@ -52,7 +40,7 @@ namespace CommonLibs
             }
         }
 
-        private int Last => Math.Max(0, (int)(MaximumValue - 1 - RangeValue));
+        private int Last => Math.Max(0, (int)(GetMaximumValue(this) - 1 - GetRangeValue(this)));
 
         public TimeRangeSelector()
         {
@@ -80,8 +68,8 @@ namespace CommonLibs
         private void Layout()
         {
             _bar.Maximum = Last;
-            _bar.ViewportSize = RangeValue;
-            _bar.LargeChange = Math.Max(1, RangeValue);
+            _bar.ViewportSize = GetRangeValue(this);
+            _bar.LargeChange = Math.Max(1, GetRangeValue(this));
             _position = Math.Min(_position, Last);
             _bar.Value = _position;
             UpdateLabel();
@@ -89,7 +77,7 @@ namespace CommonLibs
 
         private void UpdateLabel()
         {
-            var end = (int)Math.Min(_position + RangeValue, MaximumValue);
+            var end = (int)Math.Min(_position + GetRangeValue(this), GetMaximumValue(this));
             _label.Text = $"{_position / 60:D2}:{_position % 60:D2} - {end / 60:D2}:{end % 60:D2}";
         }
     }

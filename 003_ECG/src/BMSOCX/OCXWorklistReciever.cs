@@ -13,8 +13,6 @@ namespace BMSOCX
         private static readonly OCXWorklistReciever _instance = new OCXWorklistReciever();
         private WorklistControl _control;
 
-        public bool IsStarted => _control != null;
-
         public static OCXWorklistReciever GetInstance()
         {
             return _instance;

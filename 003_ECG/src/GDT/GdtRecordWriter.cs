@@ -6,8 +6,6 @@ namespace GDT
 {
     public enum GDT_RECORD_ID
     {
-        GDT_RECORD_ID_6301 = 6301,
-        GDT_RECORD_ID_6302 = 6302,
         GDT_RECORD_ID_6310 = 6310,
     }
 
