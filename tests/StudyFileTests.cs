@@ -52,6 +52,12 @@ namespace Tests
             Assert.Equal(125, paces.Length);
             Assert.Equal(5, paces.Count(p => p));
             Assert.True(paces[0]);
+
+            // the report page reads a resting study through LongtermFile: no events, its filter
+            var report = Read<LongtermFile>(StudyFileWriter.Resting());
+            Assert.Equal(0, report.GetArrythmiaEvent().Count);
+            Assert.False(report.GetSetting().Demo);
+            Assert.Equal(5000, report.GetFilteredWaveData(0).Length);
         }
 
         [Fact]
@@ -112,6 +118,8 @@ namespace Tests
             Assert.Throws<EndOfStreamException>(() => Read<LongtermFile>(bytes.Take(bytes.Length / 2).ToArray()));
             Assert.Throws<InvalidDataException>(() => Read<RestingFile>(new byte[] { 80, 75, 3, 4, 0, 0, 0, 0, 0, 0, 0, 0 }));
             Assert.Throws<InvalidDataException>(() => Read<RestingFile>(new byte[0]));
+            // a long-term study has no resting section
+            Assert.Throws<EndOfStreamException>(() => Read<RestingFile>(bytes));
         }
     }
 }

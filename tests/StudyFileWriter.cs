@@ -15,7 +15,7 @@ namespace Tests
     {
         public static byte[] Resting(int channels = 12)
         {
-            return Write(StudyEnum.ECG, RecordPeriodEnum._10S, 10, channels, w =>
+            return Write(StudyEnum.ECG, RecordPeriodEnum._10S, 10, channels, LongtermSection(false, 0), w =>
             {
                 foreach (var m in Enumerable.Range(0, 22))
                     Ints(w, Enumerable.Range(0, channels).Select(ch => m * 1000 + ch).ToArray());
@@ -27,23 +27,34 @@ namespace Tests
 
         public static byte[] Longterm()
         {
-            return Write(StudyEnum.LongtermECG, RecordPeriodEnum._1M, 60, 12, w =>
+            return Write(StudyEnum.LongtermECG, RecordPeriodEnum._1M, 60, 12, LongtermSection(true, 2), w => { });
+        }
+
+        private static Action<BinaryWriter> LongtermSection(bool demo, int events)
+        {
+            return w =>
             {
-                w.Write(true);
+                w.Write(demo);
                 w.Write(Utils.GetLegacyValueFrom(DspBaseFilterEnum._05Hz));
                 w.Write((int)DspACFilterEnum._50Hz);
                 w.Write((int)DspLowPassFilterEnum._40Hz);
                 w.Write(true);
-                w.Write(2);
-                w.Write(500 * 5); w.Write((int)ArrythmiaEnum.PVC);
-                w.Write(500 * 30); w.Write((int)ArrythmiaEnum.Pause);
-                w.Write(1);
-                w.Write(500 * 31); w.Write("dizzy");
+                w.Write(events);
+                if (events > 0)
+                {
+                    w.Write(500 * 5); w.Write((int)ArrythmiaEnum.PVC);
+                    w.Write(500 * 30); w.Write((int)ArrythmiaEnum.Pause);
+                }
+                w.Write(events / 2);
+                if (events > 0)
+                {
+                    w.Write(500 * 31); w.Write("dizzy");
+                }
                 w.Write(64); w.Write(3);
-                Ints(w, new[] { (int)ArrythmiaEnum.PVC, (int)ArrythmiaEnum.Pause });
+                Ints(w, new[] { (int)ArrythmiaEnum.PVC, (int)ArrythmiaEnum.Pause }.Take(events).ToArray());
                 for (var i = 0; i < 16; i++)
                     w.Write(i + 0.5f);
-            });
+            };
         }
 
         private static void Ints(BinaryWriter w, int[] values)
@@ -53,7 +64,15 @@ namespace Tests
                 w.Write(v);
         }
 
-        private static byte[] Write(StudyEnum type, RecordPeriodEnum period, int seconds, int channels, Action<BinaryWriter> body)
+        private static void Section(BinaryWriter w, Action<BinaryWriter> write)
+        {
+            var section = new MemoryStream();
+            write(new BinaryWriter(section));
+            w.Write((int)section.Length);
+            w.Write(section.ToArray());
+        }
+
+        private static byte[] Write(StudyEnum type, RecordPeriodEnum period, int seconds, int channels, Action<BinaryWriter> longterm, Action<BinaryWriter> resting)
         {
             var stream = new MemoryStream();
             var w = new BinaryWriter(stream);
@@ -73,7 +92,8 @@ namespace Tests
                     w.Write((short)(ch * 100 + i % 100));
             for (var i = 0; i < seconds * 25; i++)
                 w.Write((byte)(i % 25 == 0 ? 1 : 0));
-            body(w);
+            Section(w, resting);
+            Section(w, longterm);
             var commentAt = stream.Position;
             w.Write("first look");
             stream.Position = 8;

@@ -20,7 +20,11 @@ namespace ECG.FileFormat
     ///            the samples as int16 (1 count = 1 µV, 8192 a gap), one channel after the other
     ///            (12 leads I..V6, 7 for a pet I..aVF, V); then one byte per pace flag (one flag per
     ///            20 samples at 500 samples/s)
-    ///   body     RestingFile or LongtermFile, see there
+    ///   resting  int32 length, then the section RestingFile reads (see there); empty in a
+    ///            long-term file
+    ///   longterm int32 length, then the section LongtermFile reads (see there); a resting file
+    ///            holds its filter, demo flag and heart rate there too, so a report can be drawn
+    ///            from either
     ///   comment  the doctor's comment, rewritten in place by UpdateDoctorComment
     /// </summary>
     public abstract class FileCommons
@@ -80,11 +84,16 @@ namespace ECG.FileFormat
                 Samples[i] = BitConverter.ToInt16(bytes, i * 2);
             }
             _paceMakers = Array.ConvertAll(ReadExactly(reader, _waveData.Duration * _waveData.PaceMakerSampling), b => b != 0);
-            ReadBody(reader);
+            using var resting = new BinaryReader(new MemoryStream(ReadExactly(reader, reader.ReadInt32())));
+            using var longterm = new BinaryReader(new MemoryStream(ReadExactly(reader, reader.ReadInt32())));
+            ReadBody(resting, longterm);
             _patient.Comment = reader.ReadString();
         }
 
-        protected abstract void ReadBody(BinaryReader reader);
+        /// <summary>
+        /// Reads this kind of study's own section; a section cut short throws.
+        /// </summary>
+        protected abstract void ReadBody(BinaryReader resting, BinaryReader longterm);
 
         /// <summary>
         /// Checks the header and returns the offset of the comment.

@@ -6,7 +6,7 @@ using CommonLibs;
 namespace ECG.FileFormat
 {
     /// <summary>
-    /// A long-term ECG of 1 to 30 minutes; its samples are the filtered leads. Its body (see
+    /// A long-term ECG of 1 to 30 minutes; its samples are the filtered leads. Its section (see
     /// FileCommons) holds: bool demo; the filter (byte base as Utils.GetLegacyValueFrom, int32
     /// AC, int32 low-pass, bool muscle); the arrhythmia events (int32 count, then int32 sample
     /// index and int32 ArrythmiaEnum code each); the user events (int32 count, then int32 sample
@@ -26,7 +26,7 @@ namespace ECG.FileFormat
         private ECGDiagnosis _diagnosis;
         private HRVParameter _hrv;
 
-        protected override void ReadBody(BinaryReader reader)
+        protected override void ReadBody(BinaryReader resting, BinaryReader reader)
         {
             _setting = new RecordSetting { Demo = reader.ReadBoolean() };
             _filter = new RecordFilter

@@ -4,7 +4,7 @@ using CommonLibs;
 namespace ECG.FileFormat
 {
     /// <summary>
-    /// A 10-second resting ECG (12 leads, 7 for a pet). Its body (see FileCommons) holds the
+    /// A 10-second resting ECG (12 leads, 7 for a pet). Its section (see FileCommons) holds the
     /// morphology (int32 count then int32 per lead, for M_Start, M_End, M_Pon, M_Poff, M_QRSon,
     /// M_QRSoff, M_Toff, M_PRint, M_Pamp, M_Pdur, M_Qamp, M_Qdur, M_Ramp, M_Rdur, M_Samp,
     /// M_QRSdur, M_QRSamp, M_Tamp, M_STamp, M_ST60amp, M_ST80amp, M_QTCint in this order), the
@@ -23,7 +23,7 @@ namespace ECG.FileFormat
         /// </summary>
         public int[] Wave => Samples;
 
-        protected override void ReadBody(BinaryReader reader)
+        protected override void ReadBody(BinaryReader reader, BinaryReader longterm)
         {
             _morphology = new MorphologyParameter
             {
