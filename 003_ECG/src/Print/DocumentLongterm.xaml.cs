@@ -59,7 +59,7 @@ namespace ECG.Print
 		/// These tables are indexed by (int)_study.Period; slot 0 is never filled with usable
 		/// values. Heights and offsets are in grid units.
 		/// </summary>
-		private readonly int[] _waveCount = { 0, 6, 9, 15, 30, 30, 30 };
+		private readonly int[] _waveCount = { 0, 3, 9, 15, 30, 30, 30 };
 		private readonly int[] _waveHeight = { 0, 5, 3, 2, 1, 1, 1 };
 		private readonly int[] _waveOffsetY = { 0, 4, 4, 2, 1, 1, 1 };
 
