@@ -41,7 +41,8 @@ namespace Tests
             Assert.Equal(1103, file.Wave[11 * 5000 + 3]);
             var m = file.GetMorphologyParameter();
             Assert.Equal(1, m.M_Start[1]);
-            Assert.Equal(21011, m.M_QTCint[11]);
+            Assert.Equal(15011, m.M_Sdur[11]);
+            Assert.Equal(22011, m.M_QTCint[11]);
             Assert.Equal("V6", m.Ch[11]);
             Assert.Equal("V", m.VetCh[6]);
             var r = file.GetRhythmParameter();

@@ -1125,7 +1125,7 @@ namespace ECG
                     Ramp = (int)param.M_Ramp[i],
                     Rdur = (int)param.M_Rdur[i],
                     Samp = (int)param.M_Samp[i],
-                    Sdur = (int)param.M_QRSdur[i],
+                    Sdur = (int)param.M_Sdur[i],
                     QRSdur = (int)param.M_QRSdur[i],
                     QRSamp = (int)param.M_QRSamp[i],
                     Tamp = (int)param.M_Tamp[i],

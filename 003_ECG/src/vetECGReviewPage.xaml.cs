@@ -981,7 +981,7 @@ namespace ECG
                     Ramp = param.M_Ramp[i],
                     Rdur = param.M_Rdur[i],
                     Samp = param.M_Samp[i],
-                    Sdur = param.M_QRSdur[i],
+                    Sdur = param.M_Sdur[i],
                     QRSdur = param.M_QRSdur[i],
                     QRSamp = param.M_QRSamp[i],
                     Tamp = param.M_Tamp[i],

@@ -7,8 +7,8 @@ namespace ECG.FileFormat
     /// A 10-second resting ECG (12 leads, 7 for a pet). Its section (see FileCommons) holds the
     /// morphology (int32 count then int32 per lead, for M_Start, M_End, M_Pon, M_Poff, M_QRSon,
     /// M_QRSoff, M_Toff, M_PRint, M_Pamp, M_Pdur, M_Qamp, M_Qdur, M_Ramp, M_Rdur, M_Samp,
-    /// M_QRSdur, M_QRSamp, M_Tamp, M_STamp, M_ST60amp, M_ST80amp, M_QTCint in this order), the
-    /// rhythm (int32 HeartRate, R_PRint, R_QRSdur, R_QTint, R_QTCint, R_Paxis, R_QRSaxis,
+    /// M_Sdur, M_QRSdur, M_QRSamp, M_Tamp, M_STamp, M_ST60amp, M_ST80amp, M_QTCint in this
+    /// order), the rhythm (int32 HeartRate, R_PRint, R_QRSdur, R_QTint, R_QTCint, R_Paxis, R_QRSaxis,
     /// R_Taxis) and the interpretation statement codes (int32 count, int32 each; each has a
     /// "G&lt;code&gt;" string in the resources).
     /// </summary>
@@ -30,7 +30,7 @@ namespace ECG.FileFormat
                 M_Start = ReadInts(reader), M_End = ReadInts(reader),
                 M_Pon = ReadInts(reader), M_Poff = ReadInts(reader), M_QRSon = ReadInts(reader), M_QRSoff = ReadInts(reader), M_Toff = ReadInts(reader),
                 M_PRint = ReadInts(reader), M_Pamp = ReadInts(reader), M_Pdur = ReadInts(reader), M_Qamp = ReadInts(reader), M_Qdur = ReadInts(reader),
-                M_Ramp = ReadInts(reader), M_Rdur = ReadInts(reader), M_Samp = ReadInts(reader), M_QRSdur = ReadInts(reader), M_QRSamp = ReadInts(reader),
+                M_Ramp = ReadInts(reader), M_Rdur = ReadInts(reader), M_Samp = ReadInts(reader), M_Sdur = ReadInts(reader), M_QRSdur = ReadInts(reader), M_QRSamp = ReadInts(reader),
                 M_Tamp = ReadInts(reader), M_STamp = ReadInts(reader), M_ST60amp = ReadInts(reader), M_ST80amp = ReadInts(reader), M_QTCint = ReadInts(reader),
             };
             _rhythm = new RhythmParameter
@@ -62,7 +62,7 @@ namespace ECG.FileFormat
     public class MorphologyParameter
     {
         public int[] M_Start, M_End, M_Pon, M_Poff, M_QRSon, M_QRSoff, M_Toff;
-        public int[] M_PRint, M_Pamp, M_Pdur, M_Qamp, M_Qdur, M_Ramp, M_Rdur, M_Samp, M_QRSdur, M_QRSamp, M_Tamp;
+        public int[] M_PRint, M_Pamp, M_Pdur, M_Qamp, M_Qdur, M_Ramp, M_Rdur, M_Samp, M_Sdur, M_QRSdur, M_QRSamp, M_Tamp;
         public int[] M_STamp, M_ST60amp, M_ST80amp, M_QTCint;
 
         public string[] Ch { get; } = { "I", "II", "III", "aVR", "aVL", "aVF", "V1", "V2", "V3", "V4", "V5", "V6" };
