@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using CommonLibs;
 
@@ -112,37 +112,27 @@ namespace ECG.FileFormat
         /// </summary>
         public LongtermArrythmiaEvent GetArrythmiaEvent(int startSec, int seconds)
         {
-            var index = new List<int>();
-            var code = new List<int>();
-            for (var i = 0; i < _arrythmia.Count; i++)
-            {
-                if (InWindow(_arrythmia.Index[i], startSec, seconds))
-                {
-                    index.Add(_arrythmia.Index[i] - startSec * SamplingRate);
-                    code.Add(_arrythmia.Code[i]);
-                }
-            }
-            return new LongtermArrythmiaEvent { Count = index.Count, Index = index.ToArray(), Code = code.ToArray() };
+            var found = InWindow(_arrythmia.Index, startSec, seconds);
+            return new LongtermArrythmiaEvent { Count = found.Length, Index = Shift(found, _arrythmia.Index, startSec), Code = found.Select(i => _arrythmia.Code[i]).ToArray() };
         }
 
         public LongtermUserEvent GetUserEvent(int startSec, int seconds)
         {
-            var index = new List<int>();
-            var comment = new List<string>();
-            for (var i = 0; i < _user.Count; i++)
-            {
-                if (InWindow(_user.Index[i], startSec, seconds))
-                {
-                    index.Add(_user.Index[i] - startSec * SamplingRate);
-                    comment.Add(_user.Comment[i]);
-                }
-            }
-            return new LongtermUserEvent { Count = index.Count, Index = index.ToArray(), Comment = comment.ToArray() };
+            var found = InWindow(_user.Index, startSec, seconds);
+            return new LongtermUserEvent { Count = found.Length, Index = Shift(found, _user.Index, startSec), Comment = found.Select(i => _user.Comment[i]).ToArray() };
         }
 
-        private static bool InWindow(int index, int startSec, int seconds)
+        /// <summary>
+        /// Which of the events fall in the window.
+        /// </summary>
+        private static int[] InWindow(int[] index, int startSec, int seconds)
         {
-            return index >= startSec * SamplingRate && index < (startSec + seconds) * SamplingRate;
+            return Enumerable.Range(0, index.Length).Where(i => index[i] >= startSec * SamplingRate && index[i] < (startSec + seconds) * SamplingRate).ToArray();
+        }
+
+        private static int[] Shift(int[] found, int[] index, int startSec)
+        {
+            return found.Select(i => index[i] - startSec * SamplingRate).ToArray();
         }
     }
 

@@ -6,17 +6,24 @@ using Database;
 namespace ECG.Patient
 {
     /// <summary>
-    /// The top bar's identity of the patient: ID, name, age and gender.
+    /// The top bar's identity line.
     /// </summary>
-    public class PatientControl : UserControl
+    public abstract class IdentityControl : UserControl
     {
-        private readonly TextBlock _text = new TextBlock { FontSize = 18, VerticalAlignment = VerticalAlignment.Center };
-        private PatientInfo _patient;
+        protected readonly TextBlock _text = new TextBlock { FontSize = 18, VerticalAlignment = VerticalAlignment.Center };
 
-        public PatientControl()
+        protected IdentityControl()
         {
             Content = _text;
         }
+    }
+
+    /// <summary>
+    /// The top bar's identity of the patient: ID, name, age and gender.
+    /// </summary>
+    public class PatientControl : IdentityControl
+    {
+        private PatientInfo _patient;
 
         public PatientInfo Patient
         {
@@ -34,15 +41,9 @@ namespace ECG.Patient
     /// <summary>
     /// The top bar's identity of the pet: ID, name, client, age and species.
     /// </summary>
-    public class PetControl : UserControl
+    public class PetControl : IdentityControl
     {
-        private readonly TextBlock _text = new TextBlock { FontSize = 18, VerticalAlignment = VerticalAlignment.Center };
         private PetInfo _pet;
-
-        public PetControl()
-        {
-            Content = _text;
-        }
 
         public PetInfo Pet
         {

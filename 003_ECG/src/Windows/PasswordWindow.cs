@@ -8,28 +8,16 @@ namespace ECG
     /// Asks for the current user's password: IsPassed when its hash is RealPassword, or when it is
     /// the system password of the day (the built-in administrator has no stored password).
     /// </summary>
-    public class PasswordWindow : Window
+    public class PasswordWindow : DialogWindow
     {
         private readonly PasswordBox _box = new PasswordBox { Width = 220, Margin = new Thickness(8) };
 
         public string RealPassword { get; set; }
         public bool IsPassed { get; private set; }
 
-        public PasswordWindow()
+        public PasswordWindow() : base("Password")
         {
-            Title = "Password";
-            SizeToContent = SizeToContent.WidthAndHeight;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            Owner = Application.Current?.MainWindow;
-            var ok = new Button { Content = "OK", Width = 90, Margin = new Thickness(4), IsDefault = true };
-            var cancel = new Button { Content = "Cancel", Width = 90, Margin = new Thickness(4), IsCancel = true };
-            ok.Click += (s, e) => Check();
-            Content = new StackPanel
-            {
-                Margin = new Thickness(8),
-                Children = { _box, new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Children = { ok, cancel } } },
-            };
+            Compose(_box, Check);
             Loaded += (s, e) => _box.Focus();
         }
 

@@ -13,7 +13,7 @@ namespace ECG
     /// leaves them. Passwords are stored encrypted (AES256), numbers as int, choices as the
     /// chosen index.
     /// </summary>
-    public class SettingsWindow : Window
+    public class SettingsWindow : DialogWindow
     {
         protected enum Field
         {
@@ -29,24 +29,11 @@ namespace ECG
         private readonly Grid _rows = new Grid { Margin = new Thickness(12) };
         private readonly List<(string key, Field kind, Control control)> _fields = new List<(string, Field, Control)>();
 
-        protected SettingsWindow(string title)
+        protected SettingsWindow(string title) : base(title)
         {
-            Title = title;
-            SizeToContent = SizeToContent.WidthAndHeight;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            Owner = Application.Current?.MainWindow;
             _rows.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             _rows.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(260) });
-            var ok = new Button { Content = "OK", Width = 90, Margin = new Thickness(4), IsDefault = true };
-            var cancel = new Button { Content = "Cancel", Width = 90, Margin = new Thickness(4), IsCancel = true };
-            ok.Click += (s, e) => Save();
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(8), Children = { ok, cancel } };
-            var panel = new DockPanel();
-            DockPanel.SetDock(buttons, Dock.Bottom);
-            panel.Children.Add(buttons);
-            panel.Children.Add(_rows);
-            Content = panel;
+            Compose(_rows, Save);
         }
 
         protected void Add(string label, string key, Field kind, params string[] choices)

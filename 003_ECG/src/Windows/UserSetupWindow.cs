@@ -12,7 +12,7 @@ namespace ECG
     /// account is valid from now. The password is stored as its SHA1 hash; an empty password
     /// keeps the old one when editing.
     /// </summary>
-    public class UserSetupWindow : Window
+    public class UserSetupWindow : DialogWindow
     {
         private static readonly UserRoleEnum[] Roles = { UserRoleEnum.Admin, UserRoleEnum.Physician, UserRoleEnum.Technician };
 
@@ -36,13 +36,8 @@ namespace ECG
             }
         }
 
-        public UserSetupWindow()
+        public UserSetupWindow() : base("User")
         {
-            Title = "User";
-            SizeToContent = SizeToContent.WidthAndHeight;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            Owner = Application.Current?.MainWindow;
             var grid = new Grid { Margin = new Thickness(12) };
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(220) });
@@ -59,13 +54,7 @@ namespace ECG
                 grid.Children.Add(text);
                 grid.Children.Add(control);
             }
-            var ok = new Button { Content = "OK", Width = 90, Margin = new Thickness(4), IsDefault = true };
-            var cancel = new Button { Content = "Cancel", Width = 90, Margin = new Thickness(4), IsCancel = true };
-            ok.Click += (s, e) => Save();
-            Content = new StackPanel
-            {
-                Children = { grid, _message, new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(8), Children = { ok, cancel } } },
-            };
+            Compose(new StackPanel { Children = { grid, _message } }, Save);
         }
 
         private void Save()
