@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Windows;
 using CommonLibs;
 using Database;
@@ -14,6 +16,7 @@ namespace ECGApp
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\BIONET\TYR\Data");
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
             if (!SignIn())
             {
@@ -28,6 +31,7 @@ namespace ECGApp
 
         protected override void OnExit(ExitEventArgs e)
         {
+            ECG.Properties.Settings.Default.Save();
             if (ECGModule.User != null)
             {
                 ECGModule.Unload();
@@ -38,7 +42,8 @@ namespace ECGApp
         /// <summary>
         /// With single sign-on, or while no account exists, the program runs without an account,
         /// with the built-in administrator's role (Anonymous: no UserTable row). Otherwise the
-        /// user picks a name and passes PasswordWindow against its stored password.
+        /// user picks a name and passes PasswordWindow against its stored password; an expired
+        /// account is refused.
         /// </summary>
         private static bool SignIn()
         {
@@ -54,6 +59,11 @@ namespace ECGApp
                 return false;
             }
             var user = db.ReadUserInfo(names.UserName);
+            if (user.ExpireDate < DateTime.Now)
+            {
+                MessageBox.Show("This account has expired.", "Sign in");
+                return false;
+            }
             var password = new PasswordWindow { RealPassword = user.Password };
             password.ShowDialog();
             if (!password.IsPassed)

@@ -31,7 +31,7 @@ namespace ECGApp
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Owner = Application.Current.MainWindow;
-            _owners.DisplayMemberPath = "Item2";
+            _owners.DisplayMemberPath = "Value";
             _studies.DisplayMemberPath = "RecordTime";
             _pets.Click += (s, e) => ListOwners();
             _owners.SelectionChanged += (s, e) => ListStudies();
@@ -55,26 +55,29 @@ namespace ECGApp
         private void ListOwners()
         {
             var format = ECGSettings.DateFormat;
+            Key = 0;
+            Collection = null;
+            _studies.ItemsSource = null;
             if (IsVet)
             {
                 var pets = new PetCollection();
                 _db.ReadPetCollection(null, 0, _db.ReadRecordCountFrom("PetTable"), format, pets);
-                _owners.ItemsSource = pets.Select(p => (p.Key, $"{p.ID}  {p.Name} ({p.Client})")).ToList();
+                _owners.ItemsSource = pets.Select(p => new KeyValuePair<int, string>(p.Key, $"{p.ID}  {p.Name} ({p.Client})")).ToList();
             }
             else
             {
                 var patients = new PatientCollection();
                 _db.ReadPatientCollection(null, 0, _db.ReadRecordCountFrom("PatientTable"), format, patients);
-                _owners.ItemsSource = patients.Select(p => (p.Key, $"{p.ID}  {p.LastName} {p.FirstName}")).ToList();
+                _owners.ItemsSource = patients.Select(p => new KeyValuePair<int, string>(p.Key, $"{p.ID}  {p.LastName} {p.FirstName}")).ToList();
             }
         }
 
         private void ListStudies()
         {
-            if (_owners.SelectedItem is (int key, string _))
+            if (_owners.SelectedItem is KeyValuePair<int, string> owner)
             {
-                Key = key;
-                Collection = _db.ReadStudyCollection(key, ECGSettings.DateFormat);
+                Key = owner.Key;
+                Collection = _db.ReadStudyCollection(owner.Key, ECGSettings.DateFormat);
                 _studies.ItemsSource = Collection;
             }
         }

@@ -371,7 +371,7 @@ namespace ECG
             passwordWindow.ShowDialog();
             if (passwordWindow.IsPassed == true)
             {
-                var item = _userCollection[UserDataGrid.SelectedIndex];
+                var item = (UserListItem)UserDataGrid.SelectedItem;
 
                 UserSetupWindow userSetupWindow = new UserSetupWindow();
                 userSetupWindow.User = item;

@@ -15,7 +15,11 @@ namespace ECG
             Title = title;
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
-            Owner = Application.Current?.MainWindow;
+            var main = Application.Current?.MainWindow;
+            if (main != this && main?.IsVisible == true)
+            {
+                Owner = main;
+            }
             WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
         }
 

@@ -5,8 +5,9 @@ using CommonLibs;
 namespace ECG
 {
     /// <summary>
-    /// Asks for the current user's password: IsPassed when its hash is RealPassword, or when it is
-    /// the system password of the day (the built-in administrator has no stored password).
+    /// Asks for the current user's password: IsPassed when its hash is RealPassword, or, where
+    /// there is no stored password (the built-in administrator), when it is the system password
+    /// of the day.
     /// </summary>
     public class PasswordWindow : DialogWindow
     {
@@ -24,7 +25,7 @@ namespace ECG
         private void Check()
         {
             var hash = Utils.GetSHA1HashString(_box.Password);
-            IsPassed = hash == RealPassword || hash == Utils.GetSystemPassword();
+            IsPassed = hash == RealPassword || (string.IsNullOrEmpty(RealPassword) && hash == Utils.GetSystemPassword());
             if (IsPassed)
             {
                 DialogResult = true;

@@ -10,7 +10,7 @@ namespace ECG
     /// <summary>
     /// Adds a user (User is null) or edits one (the name stays): password, role and how long the
     /// account is valid from now. The password is stored as its SHA1 hash; an empty password
-    /// keeps the old one when editing.
+    /// keeps the old one when editing. Only an administrator changes a role.
     /// </summary>
     public class UserSetupWindow : DialogWindow
     {
@@ -33,6 +33,7 @@ namespace ECG
                 _name.Text = value?.Name;
                 _name.IsEnabled = value == null;
                 _role.SelectedIndex = value == null ? 2 : Array.IndexOf(Roles, value.RoleVal);
+                _role.IsEnabled = ECGModule.User.Role == UserRoleEnum.Admin || ECGModule.User.Role == UserRoleEnum.Anonymous;
             }
         }
 
