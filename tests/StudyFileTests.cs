@@ -87,6 +87,8 @@ namespace Tests
             Assert.Equal(301, file.GetFilteredWaveData(3)[1]);
             var tail = file.GetFilteredWaveData(1, 29998, 5);
             Assert.Equal(new[] { 198, 199, 0, 0, 0 }, tail);
+            // a view left past the end of a shorter study: zeros for every lead, none throws
+            Assert.All(Enumerable.Range(0, 12), ch => Assert.Equal(new int[5], file.GetFilteredWaveData(ch, 150000, 5)));
             Assert.Equal(new[] { true, false }, file.GetPaceMakers(25, 59, 2).Take(2));
             Assert.Equal(50, file.GetPaceMakers(25, 59, 2).Length);
             Assert.False(file.GetPaceMakers(25, 59, 2)[25]);

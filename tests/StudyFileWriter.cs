@@ -18,7 +18,7 @@ namespace Tests
             return Write(StudyEnum.ECG, RecordPeriodEnum._10S, 10, channels, LongtermSection(false, 0), w =>
             {
                 foreach (var m in Enumerable.Range(0, 23))
-                    Ints(w, Enumerable.Range(0, channels).Select(ch => m * 1000 + ch).ToArray());
+                    Ints(w, Enumerable.Range(0, 12).Select(ch => m * 1000 + ch).ToArray());
                 foreach (var v in new[] { 72, 160, 90, 380, 410, 60, 45, 30 })
                     w.Write(v);
                 Ints(w, new[] { 100, 999, 140 });

@@ -1402,7 +1402,7 @@ namespace ECG
 
         private void measurementGrid_LoadingRow(object sender, DataGridRowEventArgs e)
         {
-            e.Row.Header = Utils.LeadLabel(e.Row.GetIndex());
+            e.Row.Header = Utils.VetLeadLabel(e.Row.GetIndex());
         }
 
         /// <summary>
@@ -1536,7 +1536,7 @@ namespace ECG
                 this._autoGainDenomiator = 1;
                 this._hittedPaddingX = waveControl.ZeroPoint.X;
                 this._hittedGridName = (waveControl.Parent as Grid).Name;
-                if (this.gainComboBox.SelectedIndex == 4 && Utils.LeadIndex(waveControl.Label) > 5)
+                if (this.gainComboBox.SelectedIndex == 4 && Utils.VetLeadIndex(waveControl.Label) > 5)
                 {
                     this._autoGainDenomiator = 2;
                     return HitTestFilterBehavior.Stop;

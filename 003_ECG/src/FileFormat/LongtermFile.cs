@@ -90,14 +90,18 @@ namespace ECG.FileFormat
         }
 
         /// <summary>
-        /// length samples of lead ch from sample start; past the end of the record they are 0.
+        /// length samples of lead ch from sample start; past the end of the record they are 0, for
+        /// every lead alike.
         /// </summary>
         public int[] GetFilteredWaveData(int ch, int start, int length)
         {
             var data = new int[length];
             var leadLength = Samples.Length / GetWaveData().Channels;
             var count = Math.Max(0, Math.Min(length, leadLength - start));
-            Array.Copy(Samples, ch * leadLength + start, data, 0, count);
+            if (count > 0)
+            {
+                Array.Copy(Samples, ch * leadLength + start, data, 0, count);
+            }
             return data;
         }
 

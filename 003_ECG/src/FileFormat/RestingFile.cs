@@ -5,7 +5,8 @@ namespace ECG.FileFormat
 {
     /// <summary>
     /// A 10-second resting ECG (12 leads, 7 for a pet). Its section (see FileCommons) holds the
-    /// morphology (int32 count then int32 per lead, for M_Start, M_End, M_Pon, M_Poff, M_QRSon,
+    /// morphology (int32 count, 12 for every study, a pet's too, then one int32 per position of
+    /// the 12-lead order I..V6, for M_Start, M_End, M_Pon, M_Poff, M_QRSon,
     /// M_QRSoff, M_Toff, M_PRint, M_Pamp, M_Pdur, M_Qamp, M_Qdur, M_Ramp, M_Rdur, M_Samp,
     /// M_Sdur, M_QRSdur, M_QRSamp, M_Tamp, M_STamp, M_ST60amp, M_ST80amp, M_QTCint in this
     /// order), the rhythm (int32 HeartRate, R_PRint, R_QRSdur, R_QTint, R_QTCint, R_Paxis, R_QRSaxis,
@@ -55,7 +56,8 @@ namespace ECG.FileFormat
     }
 
     /// <summary>
-    /// Per-lead measurements, indexed like the leads of Wave. Sample positions: M_Start and M_End
+    /// Per-lead measurements, 12 values each, in the 12-lead order (a pet's leads take the first 7,
+    /// like the leads of Wave). Sample positions: M_Start and M_End
     /// bound the representative beat within the lead; M_Pon..M_Toff are counted from M_Start.
     /// Amplitudes in µV, intervals in ms.
     /// </summary>

@@ -240,7 +240,7 @@ namespace ECG.Print
 		}
 
 
-		private void RenderWaves(int pageNum)
+		protected virtual void RenderWaves(int pageNum)
 		{
 			var waveCount = _waveCount[(int)_study.Period];
 			var waveHeight = _waveHeight[(int)_study.Period];

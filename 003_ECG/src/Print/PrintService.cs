@@ -31,8 +31,9 @@ namespace ECG.Print
     }
 
     /// <summary>
-    /// Lays out a long-term study's report pages (DocumentLongterm, 30 strips of 20 s a page) and
-    /// prints them, renders them to bitmaps, or writes them to a PDF.
+    /// Lays out a long-term study's report pages (DocumentLongterm, 30 strips of 20 s a page) or a
+    /// resting study's page (DocumentResting) and prints them, renders them to bitmaps, or writes
+    /// them to a PDF.
     /// </summary>
     public class PrintService
     {
@@ -114,7 +115,14 @@ namespace ECG.Print
             var total = Math.Max(1, (strips + 29) / 30);
             for (var page = 0; page < total; page++)
             {
-                var document = new DocumentLongterm { File = file, Options = options, CurrentPage = page, TotalPages = total, IsVet = _isVet, Width = paper.Width, Height = paper.Height };
+                var document = file.GetStudyInfo().Period == RecordPeriodEnum._10S ? new DocumentResting() : new DocumentLongterm();
+                document.File = file;
+                document.Options = options;
+                document.CurrentPage = page;
+                document.TotalPages = total;
+                document.IsVet = _isVet;
+                document.Width = paper.Width;
+                document.Height = paper.Height;
                 document.RenderPage(page);
                 document.Measure(paper);
                 document.Arrange(new Rect(paper));
