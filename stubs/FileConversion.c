@@ -46,15 +46,18 @@ typedef struct { const char *tag; const char *value; } attribute;
 
 static int header(const tDICOMHeaderInfo *h, attribute *out, int images)
 {
-    static char sex[2];
+    static char sex[2], size[32];
     sex[0] = h->patientSex; sex[1] = 0;
+    /* FileExporter hands the height in centimetres; Patient's Size is in metres. */
+    size[0] = 0;
+    if (h->patientHeight && h->patientHeight[0]) snprintf(size, sizeof size, "%g", atof(h->patientHeight) / 100.0);
     attribute all[] = {
         { "0008,0005", h->charSet }, { "0008,0020", h->recordDate }, { "0008,0023", h->recordDate },
         { "0008,0030", h->recordTime }, { "0008,0033", h->recordTime }, { "0008,002a", h->recordDateTime },
         { "0008,0060", h->modality }, { "0008,0050", h->patientAccessNum }, { "0008,0070", h->manufacturer },
         { "0008,0080", h->hospital }, { "0008,0090", h->physician }, { "0008,1030", h->patientDescription },
         { "0008,1090", h->deviceName }, { "0010,0010", h->patientName }, { "0010,0020", h->patientID },
-        { "0010,0030", h->patientDOB }, { "0010,0040", sex }, { "0010,1020", h->patientHeight },
+        { "0010,0030", h->patientDOB }, { "0010,0040", sex }, { "0010,1020", size },
         { "0010,1030", h->patientWeight }, { "0010,2160", h->patientRace }, { "0038,0300", h->patientRoomNum },
         { "0018,1020", h->appVersion }, { "0028,1050", images ? h->windowCenter : NULL }, { "0028,1051", images ? h->windowWidth : NULL },
     };
@@ -89,10 +92,8 @@ static void dump_header(FILE *f, const tDICOMHeaderInfo *info)
     attribute attributes[32];
     int n = header(info, attributes, 0);
     for (int i = 0; i < n; i++) {
-        const char *vr = strcmp(attributes[i].tag, "0010,0010") == 0 || strcmp(attributes[i].tag, "0008,0090") == 0 ? "PN" : "LO";
-        if (strncmp(attributes[i].tag, "0008,00", 7) == 0 && strcmp(attributes[i].tag, "0008,0070") && strcmp(attributes[i].tag, "0008,0080") && strcmp(attributes[i].tag, "0008,0090"))
-            vr = "";
-        fprintf(f, "(%s) %s [%s]\n", attributes[i].tag, vr, attributes[i].value);
+        /* no VR given: dump2dcm takes each tag's VR from its dictionary */
+        fprintf(f, "(%s) [%s]\n", attributes[i].tag, attributes[i].value);
     }
 }
 

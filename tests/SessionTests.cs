@@ -97,7 +97,9 @@ namespace Tests
             var folder = NewFolder();
             var request = new GdtRecordWriter();
             request.SetRecordHeader("ECG1", "EMR1");
-            request.SetPatient("GDT-REQ", "Eva", "Berg", new DateTime(1985, 7, 8), DATE_FORMAT.DDMMYYYY, (int)GenderEnum.Woman);
+            // born in a leap year on today's month and day: a birthday today
+            var birthday = new DateTime(1988, DateTime.Today.Month, DateTime.Today.Day);
+            request.SetPatient("GDT-REQ", "Eva", "Berg", birthday, DATE_FORMAT.DDMMYYYY, (int)GenderEnum.Woman);
             File.WriteAllBytes(Path.Combine(folder, "ECG1EMR1.GDT"), GdtRecordWriter.Latin1.GetBytes(request.ToString()));
 
             var session = OpenSession(folder);
@@ -106,7 +108,8 @@ namespace Tests
             session.Close();
             var row = SecureSQLite3Interface.GetInstance().ReadWorklistRecord("PatientId='GDT-REQ'", 0, 10).Tables[0].Rows[0];
             Assert.Equal("Berg", row["LastName"]);
-            Assert.Equal(new DateTime(1985, 7, 8), row["Birthday"]);
+            Assert.Equal(birthday, row["Birthday"]);
+            Assert.Equal(DateTime.Today.Year - 1988, row["Age"]);
             Assert.Equal((int)GenderEnum.Woman, row["Gender"]);
 
             // in AutoMode the session polls the folder by itself

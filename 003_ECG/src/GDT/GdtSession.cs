@@ -191,7 +191,7 @@ namespace GDT
                 DateTime.TryParseExact(birthday, GdtRecordWriter.DateFormatString((DATE_FORMAT)DateFormat), CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
             {
                 order.Birthday = date;
-                order.Age = DateTime.Today.Year - date.Year - (DateTime.Today.DayOfYear < date.DayOfYear ? 1 : 0);
+                order.Age = DateTime.Today.Year - date.Year - (DateTime.Today.Month * 100 + DateTime.Today.Day < date.Month * 100 + date.Day ? 1 : 0);
             }
             return order;
         }
