@@ -1,6 +1,7 @@
 // Stand-in for another maker's ActiveX worklist control that OCXWorklistReciever wraps: there is
-// no COM and no EMR/HIS worklist server here. Connect and Disconnect only note the address; an
-// order reaches the receiver when Deliver is called with it (as the control's event would fire).
+// no COM and no EMR/HIS worklist server here. Connect announces the control (Connected), in place
+// of the server's connection; an order reaches the receiver when Deliver is called with it (as the
+// control's event would fire).
 using System;
 
 namespace BMSOCX
@@ -26,17 +27,13 @@ namespace BMSOCX
 
         public event EventHandler<WorklistOrderEventArgs> OrderReceived;
 
-        public string ServerAddress { get; private set; }
-
         public void Connect(string ip)
         {
-            ServerAddress = ip;
             Connected?.Invoke(this);
         }
 
         public void Disconnect()
         {
-            ServerAddress = null;
         }
 
         public void Deliver(WorklistOrderEventArgs order)

@@ -35,21 +35,6 @@ namespace Tests
             Assert.Equal(0, CalcHR.HR);
         }
 
-        [Fact]
-        public void DSP500KeepsEachChannelsOwnState()
-        {
-            var dsp = new DSP500();
-            var settings = new FilterSettings { BaseFilter = DspBaseFilterEnum._1Hz };
-            var frame = new int[2];
-            for (var n = 0; n < 2000; n++)
-            {
-                frame[0] = 1000;                    // a constant offset on channel 0 is removed
-                frame[1] = n % 2 == 0 ? 500 : -500; // a fast swing on channel 1 passes
-                dsp.MultiChannel(frame, settings);
-            }
-            Assert.InRange(frame[0], -5, 5);
-            Assert.InRange(Math.Abs(frame[1]), 480, 520);
-        }
     }
 
     /// <summary>

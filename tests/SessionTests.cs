@@ -151,7 +151,6 @@ namespace Tests
             Settings.Default.bwcUse = true;
             Settings.Default.bwcIP = "127.0.0.1";
             ECGModule.OCXWorklistSessionOpen();
-            Assert.Equal("127.0.0.1", control.ServerAddress);
             control.Deliver(new BMSOCX.WorklistOrderEventArgs { PatientId = "OCX-1", LastName = "Kim", Sex = 'F', ScheduleTime = new DateTime(2024, 5, 5), AccessNumber = "77" });
             ECGModule.OCXWorklistSessionClose();
             Settings.Default.fileServer = 0;

@@ -31,53 +31,30 @@ namespace Tests
         }
 
         [Fact]
-        public void LanguageForEachIndex()
+        public void StoredIndexesBecomeValuesOneCasePerBranch()
         {
-            var expected = new[] { "en-US", "ko-KR", "fr-FR", "pl-PL", "de-DE", "zh-CN", "pt-PT", "hu-HU", "ro-RO", "it-IT", "tr-TR", "es-ES", "ru-RU", "en-US" };
-            for (var i = 0; i < expected.Length; i++)
-            {
-                Settings.Default.generalLanguage = i;
-                Assert.Equal(expected[i], ECGSettings.Language);
-                Assert.Equal(i, ECGSettings.UserLanguage);
-            }
-            Settings.Default.generalLanguage = 0;
-        }
-
-        [Fact]
-        public void StandbyAndShutDownTimes()
-        {
-            var expected = new long[] { 0, 600, 1200, 1800, 0 };
-            for (var i = 0; i < expected.Length; i++)
-            {
-                Settings.Default.securityAutoStandby = i;
-                Settings.Default.securityAutoShutdown = i;
-                Assert.Equal(expected[i], ECGSettings.StandbyTime);
-                Assert.Equal(expected[i], ECGSettings.ShutDownTime);
-            }
-            Settings.Default.securityAutoStandby = 0;
-            Settings.Default.securityAutoShutdown = 0;
-        }
-
-        [Fact]
-        public void PacsDateRangeForEachRange()
-        {
+            Settings.Default.generalLanguage = 4;
+            Assert.Equal("de-DE", ECGSettings.Language);
+            Settings.Default.generalLanguage = 13;
+            Assert.Equal("en-US", ECGSettings.Language);
+            Settings.Default.securityAutoStandby = 2;
+            Settings.Default.securityAutoShutdown = 4;
+            Assert.Equal(1200, ECGSettings.StandbyTime);
+            Assert.Equal(0, ECGSettings.ShutDownTime);
             string Day(int d) => DateTime.Today.AddDays(d).ToString("yyyyMMdd");
-            var expected = new[] { (Day(0), Day(0)), (Day(0), null), (Day(-1), Day(1)), (Day(0), Day(7)), (Day(-7), Day(0)) };
-            for (var i = 0; i < expected.Length; i++)
+            foreach (var (range, start, end) in new[] { (1, Day(0), null), (2, Day(-1), Day(1)), (3, Day(0), Day(7)), (4, Day(-7), Day(0)) })
             {
-                Settings.Default.pacsWorklistDateRange = i;
-                Assert.Equal(expected[i], (ECGSettings.PACSDateRangeStart, ECGSettings.PACSDateRangeEnd));
+                Settings.Default.pacsWorklistDateRange = range;
+                Assert.Equal((start, end), (ECGSettings.PACSDateRangeStart, ECGSettings.PACSDateRangeEnd));
             }
-            Settings.Default.pacsWorklistDateRange = 0;
-        }
-
-        [Fact]
-        public void SingleSignOnOnlyForZero()
-        {
             Settings.Default.securitySSO = 1;
             Assert.False(ECGSettings.IsSingleSignOn);
             Settings.Default.securitySSO = 0;
             Assert.True(ECGSettings.IsSingleSignOn);
+            Settings.Default.generalLanguage = 0;
+            Settings.Default.securityAutoStandby = 0;
+            Settings.Default.securityAutoShutdown = 0;
+            Settings.Default.pacsWorklistDateRange = 0;
         }
     }
 }

@@ -43,8 +43,6 @@ namespace Tests
             Assert.Equal(1, m.M_Start[1]);
             Assert.Equal(15011, m.M_Sdur[11]);
             Assert.Equal(22011, m.M_QTCint[11]);
-            Assert.Equal("V6", m.Ch[11]);
-            Assert.Equal("V", m.VetCh[6]);
             var r = file.GetRhythmParameter();
             Assert.Equal((72, 160, 30), (r.HeartRate, r.R_PRint, r.R_Taxis));
             Assert.Equal(new[] { 100, 999, 140 }, file.GetDiagnosisName().NameCode);

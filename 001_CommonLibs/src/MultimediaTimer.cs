@@ -49,8 +49,6 @@ namespace CommonLibs
 
         public uint Interval { get; set; }
 
-        public bool IsRunning => _timerId != 0;
-
         public MultimediaTimer(uint interval)
         {
             Interval = interval;

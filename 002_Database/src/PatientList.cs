@@ -99,16 +99,6 @@ namespace Database
 
     public class PatientCollection : ObservableCollection<PatientListItem>
     {
-        public bool IsChecked
-        {
-            set
-            {
-                foreach (var info in this)
-                {
-                    info.IsChecked = value;
-                }
-            }
-        }
     }
 
     /// <summary>
@@ -205,15 +195,5 @@ namespace Database
 
     public class PetCollection : ObservableCollection<PetListItem>
     {
-        public bool IsChecked
-        {
-            set
-            {
-                foreach (var info in this)
-                {
-                    info.IsChecked = value;
-                }
-            }
-        }
     }
 }
