@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using CommonLibs;
 using Database;
 using Xunit;
@@ -53,6 +56,41 @@ namespace Tests
             Assert.Equal(1, DB.ReadRecordCountFrom("PatientTable", "WHERE PatientId='P-CRUD'"));
             Assert.True(DB.DeleteRecord(new List<PatientInfo> { p }));
             Assert.False(DB.IsExistSameID("P-CRUD"));
+
+            // a step that fails (integer overflow) ends the read with no rows
+            var read = Task.Run(() => DB.ReadRecordFrom("PatientTable", "WHERE abs(-9223372036854775807 - 1) > 0", "", 0, 1));
+            Assert.True(read.Wait(5000));
+            Assert.Empty(read.Result.Tables[0].Rows);
+
+            // a culture whose decimal separator is a comma
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var q = NewPatient("P-DE");
+                Assert.True(DB.CreateRecord(q));
+                Assert.Equal(70.5, DB.ReadPatientInfo(q.Key).Weight);
+                q.Height = 172.5;
+                Assert.True(DB.UpdateRecord(q));
+                Assert.Equal(172.5, DB.ReadPatientInfo(q.Key).Height);
+                DB.DeleteRecord(new List<PatientInfo> { q });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void LastInsertRowIdKeepsAll64Bits()
+        {
+            IntPtr name = Marshal.StringToHGlobalAnsi(":memory:"), sql = Marshal.StringToHGlobalAnsi("CREATE TABLE t (Id INTEGER PRIMARY KEY); INSERT INTO t VALUES (4294967301)");
+            Assert.Equal(0, SQLiteNativeMethods.sqlite3_open(name, out var handle));
+            Assert.Equal(0, SQLiteNativeMethods.sqlite3_exec(handle, sql, IntPtr.Zero, IntPtr.Zero, out _));
+            Assert.Equal(4294967301L, SQLiteNativeMethods.sqlite3_last_insert_rowid(handle));
+            SQLiteNativeMethods.sqlite3_close(handle);
+            Marshal.FreeHGlobal(name);
+            Marshal.FreeHGlobal(sql);
         }
 
         [Fact]
@@ -129,6 +167,11 @@ namespace Tests
             rows = DB.ReadWorklistRecord("PatientId='W-1'", 0, 10).Tables[0];
             Assert.Equal("Kim", rows.Rows[0].Field<string>("LastName"));
             Assert.Equal("Dr. X", rows.Rows[0].Field<string>("Physician"));
+
+            var copy = new WorklistItem();
+            copy.SetPatientInfo(new PatientInfo { PatientId = "W-1", Birthday = new DateTime(1990, 1, 2) }, "yyyy-MM-dd");
+            Assert.Equal("1990-01-02", copy.BirthDate);
+            Assert.Equal(new DateTime(1990, 1, 2), copy.GetPatientInfo("yyyy-MM-dd").Birthday);
 
             Assert.True(DB.DeleteRecord(new List<Worklist> { order }));
             Assert.Empty(DB.ReadWorklistRecord("PatientId='W-1'", 0, 10).Tables[0].Rows);

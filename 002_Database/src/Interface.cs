@@ -51,6 +51,7 @@ namespace Database
         {
             _connection?.Close();
             _connection?.Dispose();
+            _connection = null;
         }
 
         // 4. Create

@@ -32,6 +32,9 @@ namespace Database
         public static extern int sqlite3_exec(IntPtr handle, IntPtr sql, IntPtr callback, IntPtr arg, out IntPtr errmsg);
 
         [DllImport(_dll, CallingConvention = CallingConvention.Cdecl)]
+        public static extern void sqlite3_free(IntPtr ptr);
+
+        [DllImport(_dll, CallingConvention = CallingConvention.Cdecl)]
         public static extern int sqlite3_prepare_v2(IntPtr handle, IntPtr sql, int nByte, out IntPtr stmt, out IntPtr tail);
 
         [DllImport(_dll, CallingConvention = CallingConvention.Cdecl)]
@@ -66,7 +69,7 @@ namespace Database
         public static extern int sqlite3_finalize(IntPtr stmt);
                 
         [DllImport(_dll, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int sqlite3_last_insert_rowid(IntPtr handle);
+        public static extern long sqlite3_last_insert_rowid(IntPtr handle);
 
         /// <summary>
         /// Returns SQLITE_BUSY if any statement on the handle has not been finalized.

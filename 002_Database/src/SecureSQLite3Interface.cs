@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
+using static System.FormattableString;
 using CommonLibs;
 
 namespace Database
@@ -416,7 +418,7 @@ namespace Database
                 @"INSERT INTO PatientTable (PatientId, FirstName, LastName, Birthday, Age, AgeUnit, Gender, Race, Weight, Height," +
                 @"Smoke, Pacemaker, RegisterDate, Department, RoomNum, Description, AccessNum, Physician)" +
                 $@"VALUES ({ToSqlText(p.PatientId)}, {ToSqlText(p.FirstName)}, {ToSqlText(p.LastName)}, '{p.Birthday:yyyy-MM-dd HH:mm:ss}', {p.Age}, {(int)p.AgeUnit}, {(int)p.Gender}, {(int)p.Race},"+
-                $@"{p.Weight}, {p.Height}, {(int)p.Smoke}, {(p.Pacemaker ? 1 : 0)}, '{p.RegisterDate:yyyy-MM-dd HH:mm:ss}'," +
+                Invariant($@"{p.Weight}, {p.Height}, {(int)p.Smoke}, {(p.Pacemaker ? 1 : 0)}, '{p.RegisterDate:yyyy-MM-dd HH:mm:ss}',") +
                 ToSqlText(p.Department) + ", " + ToSqlText(p.RoomNum) + ", " + ToSqlText(p.Description) + ", " + ToSqlText(p.AccessNum) + ", " + ToSqlText(p.Physician) +
                 @")";
 
@@ -441,7 +443,7 @@ namespace Database
                 @"INSERT INTO PetTable (PetId, Name, Client, Birthday, Age, AgeUnit, Gender, Neutered, Species, BodyType, Breeds, Weight, WeightUnit, Height, HeightUnit, Pacemaker, RegisterDate, Department, RoomNum, Description, AccessNum, Physician)" +
                 $@"VALUES ({ToSqlText(p.PetId)}, {ToSqlText(p.Name)}, {ToSqlText(p.Client)}, '{p.Birthday:yyyy-MM-dd HH:mm:ss}', {p.Age}, {(int)p.AgeUnit}, {(int)p.Gender}, " +
                 $@"{(int)p.Neutered}, {(int)p.Species}, {(int)p.BodyType}, {(int)p.Breeds}, " +
-                $@"{p.Weight}, {(int)p.WeightUnit}, {p.Height}, {(int)p.HeightUnit}, {(p.Pacemaker ? 1 : 0)}, '{p.RegisterDate:yyyy-MM-dd HH:mm:ss}', " +
+                Invariant($@"{p.Weight}, {(int)p.WeightUnit}, {p.Height}, {(int)p.HeightUnit}, {(p.Pacemaker ? 1 : 0)}, '{p.RegisterDate:yyyy-MM-dd HH:mm:ss}', ") +
                 ToSqlText(p.Department) + ", " + ToSqlText(p.RoomNum) + ", " + ToSqlText(p.Description) + ", " + ToSqlText(p.AccessNum) + ", " + ToSqlText(p.Physician) +
                 @")";
 
@@ -482,7 +484,7 @@ namespace Database
                 $@"VALUES ({(int)w.Type}, '{w.ScheduleTime:yyyy-MM-dd HH:mm:ss}'," +
                 ToSqlText(w.AccessNum) + ", " + ToSqlText(w.StudyUId) + ", " + ToSqlText(w.StudyDescription) + ", " + ToSqlText(w.Physician) + "," +
                 $@"{ToSqlText(w.PatientId)}, {ToSqlText(w.FirstName)}, {ToSqlText(w.LastName)}, '{w.Birthday:yyyy-MM-dd HH:mm:ss}', {w.Age}, {(int)w.AgeUnit}, {(int)w.Gender}," +
-                $@"{(int)w.Race}, {w.Weight}, {w.Height}, {(int)w.Smoke}, {(w.Pacemaker ? 1 : 0)}, {ToSqlText(w.Department)}, {ToSqlText(w.RoomNum)}" +
+                Invariant($@"{(int)w.Race}, {w.Weight}, {w.Height}, {(int)w.Smoke}, {(w.Pacemaker ? 1 : 0)}, {ToSqlText(w.Department)}, {ToSqlText(w.RoomNum)}") +
                 @")";
 
             int id = InsertSQLiteRecord(sql);
@@ -504,7 +506,7 @@ namespace Database
                 $@"VALUES ({(int)w.Type}, '{w.ScheduleTime:yyyy-MM-dd HH:mm:ss}'," +
                 ToSqlText(w.AccessNum) + ", " + ToSqlText(w.StudyUId) + ", " + ToSqlText(w.StudyDescription) + ", " + ToSqlText(w.Physician) + "," +
                 $@"{ToSqlText(w.PetId)}, {ToSqlText(w.Name)}, {ToSqlText(w.Client)}, '{w.Birthday:yyyy-MM-dd HH:mm:ss}', {w.Age}, {(int)w.AgeUnit}, {(int)w.Gender}," +
-                $@"{(int)w.Neutered}, {(int)w.Species}, {(int)w.BodyType}, {(int)w.Breeds}, {w.Weight}, {(int)w.WeightUnit}, {w.Height}, {(int)w.HeightUnit}, {(w.Pacemaker ? 1 : 0)}, {ToSqlText(w.Department)}, {ToSqlText(w.RoomNum)}" +
+                Invariant($@"{(int)w.Neutered}, {(int)w.Species}, {(int)w.BodyType}, {(int)w.Breeds}, {w.Weight}, {(int)w.WeightUnit}, {w.Height}, {(int)w.HeightUnit}, {(w.Pacemaker ? 1 : 0)}, {ToSqlText(w.Department)}, {ToSqlText(w.RoomNum)}") +
                 @")";
 
             int id = InsertSQLiteRecord(sql);
@@ -537,7 +539,7 @@ namespace Database
         {
             if (ExecuteSQL(sql))
             {
-                return SQLiteNativeMethods.sqlite3_last_insert_rowid(_handle);
+                return checked((int)SQLiteNativeMethods.sqlite3_last_insert_rowid(_handle));
             }
 
             return 0;
@@ -565,6 +567,7 @@ namespace Database
             if (resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.OK)
             {
                 DataTable table = MakeDataTable(tableName);
+                table.Locale = CultureInfo.InvariantCulture;
                 ds.Tables.Add(table);
                 int colCount = SQLiteNativeMethods.sqlite3_column_count(compiledStatementPtr);
 
@@ -594,7 +597,7 @@ namespace Database
 
                         table.Rows.Add(row);
                     }
-                    else if(resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.DONE)
+                    else
                     {
                         break;
                     }
@@ -1203,7 +1206,7 @@ namespace Database
             string sql =
                 @"UPDATE PatientTable SET PatientId=" + ToSqlText(p.PatientId) + ", FirstName=" + ToSqlText(p.FirstName) + ", LastName=" + ToSqlText(p.LastName) + "," +
                 $@"Birthday='{p.Birthday:yyyy-MM-dd HH:mm:ss}', Age={p.Age}, AgeUnit={(int)p.AgeUnit}, Gender={(int)p.Gender}, Race={(int)p.Race}," +
-                $@"Weight={p.Weight}, Height={p.Height}, Smoke={(int)p.Smoke}, Pacemaker={(p.Pacemaker ? 1 : 0)}," +
+                Invariant($@"Weight={p.Weight}, Height={p.Height}, Smoke={(int)p.Smoke}, Pacemaker={(p.Pacemaker ? 1 : 0)},") +
                 $@"RegisterDate='{p.RegisterDate:yyyy-MM-dd HH:mm:ss}', Department={ToSqlText(p.Department)}, RoomNum={ToSqlText(p.RoomNum)}," +
                 $@"Description={ToSqlText(p.Description)}, AccessNum={ToSqlText(p.AccessNum)}, Physician={ToSqlText(p.Physician)} WHERE Key={p.Key}";
 
@@ -1216,7 +1219,7 @@ namespace Database
                 @"UPDATE PetTable SET PetId=" + ToSqlText(p.PetId) + ", Name=" + ToSqlText(p.Name) + ", Client=" + ToSqlText(p.Client) + "," +
                 $@"Birthday='{p.Birthday:yyyy-MM-dd HH:mm:ss}', Age={p.Age}, AgeUnit={(int)p.AgeUnit}, Gender={(int)p.Gender}, Neutered={(int)p.Neutered}," +
                 $@"Species={(int)p.Species}, BodyType={(int)p.BodyType}, Breeds={(int)p.Breeds}," +
-                $@"Weight={p.Weight}, WeightUnit={(int)p.WeightUnit}, Height={p.Height}, HeightUnit={(int)p.HeightUnit}, Pacemaker={(p.Pacemaker ? 1 : 0)}," +
+                Invariant($@"Weight={p.Weight}, WeightUnit={(int)p.WeightUnit}, Height={p.Height}, HeightUnit={(int)p.HeightUnit}, Pacemaker={(p.Pacemaker ? 1 : 0)},") +
                 $@"RegisterDate='{p.RegisterDate:yyyy-MM-dd HH:mm:ss}', Department={ToSqlText(p.Department)}, RoomNum={ToSqlText(p.RoomNum)}," +
                 $@"Description={ToSqlText(p.Description)}, AccessNum={ToSqlText(p.AccessNum)}, Physician={ToSqlText(p.Physician)} WHERE Key={p.Key}";
 
@@ -1257,7 +1260,7 @@ namespace Database
             string sql =
                 @"UPDATE WorklistTable SET AccessNum=" + ToSqlText(i.AccessNumber) + ", StudyDescription=" + ToSqlText(i.StudyDescription) + ", Physician=" + ToSqlText(i.Physician) + ", PatientId=" + ToSqlText(i.ID) + ", FirstName=" + ToSqlText(i.FirstName) + ", LastName=" + ToSqlText(i.LastName) + ", " +
                 $@"Birthday='{i.Birthday:yyyy-MM-dd HH:mm:ss}', Age={i.Age}, AgeUnit={(int)i.AgeUnit}, Gender={(int)i.Gender}, Race={(int)i.Race}," +
-                $@"Weight={i.Weight}, Height={i.Height}, Smoke={(int)i.Smoke}, Pacemaker={(i.Pacemaker ? 1 : 0)}, Department={ToSqlText(i.Department)}, RoomNum={ToSqlText(i.RoomNum)} " +
+                Invariant($@"Weight={i.Weight}, Height={i.Height}, Smoke={(int)i.Smoke}, Pacemaker={(i.Pacemaker ? 1 : 0)}, Department={ToSqlText(i.Department)}, RoomNum={ToSqlText(i.RoomNum)} ") +
                 $@"WHERE Id={i.Key}";
 
             return ExecuteSQL(sql);
@@ -1269,7 +1272,7 @@ namespace Database
                 @"UPDATE PetWorklistTable SET AccessNum=" + ToSqlText(i.AccessNumber) + ", StudyDescription=" + ToSqlText(i.StudyDescription) + ", Physician=" + ToSqlText(i.Physician) + ", PetId=" + ToSqlText(i.ID) + ", Name=" + ToSqlText(i.Name) + ", Client=" + ToSqlText(i.Client) + ", " +
                 $@"Birthday='{i.Birthday:yyyy-MM-dd HH:mm:ss}', Age={i.Age}, AgeUnit={(int)i.AgeUnit}, Gender={(int)i.Gender}, " +
                 $@"Neutered ={(int)i.Neutered}, Species={(int)i.Species}, BodyType={(int)i.BodyType}, Breeds={(int)i.Breeds}," +
-                $@"Weight={i.Weight}, WeightUnit={i.WeightUnit}, Height={i.Height}, HeightUnit={i.HeightUnit}, Pacemaker={(i.Pacemaker ? 1 : 0)}, Department={ToSqlText(i.Department)}, RoomNum={ToSqlText(i.RoomNum)} " +
+                Invariant($@"Weight={i.Weight}, WeightUnit={i.WeightUnit}, Height={i.Height}, HeightUnit={i.HeightUnit}, Pacemaker={(i.Pacemaker ? 1 : 0)}, Department={ToSqlText(i.Department)}, RoomNum={ToSqlText(i.RoomNum)} ") +
                 $@"WHERE Id={i.Key}";
 
             return ExecuteSQL(sql);
@@ -1424,6 +1427,7 @@ namespace Database
                 ? $"Executed SQL Command({resultCode})"
                 : $"Executed SQL Command({resultCode}) - {actualSql}");
             Marshal.FreeHGlobal(commandText);
+            SQLiteNativeMethods.sqlite3_free(errorMessage);
 
             return resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.OK;
         }

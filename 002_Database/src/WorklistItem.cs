@@ -170,6 +170,7 @@ namespace Database
             _id = info.PatientId;
             _firstName = info.FirstName;
             _lastName = info.LastName;
+            _birthDate = info.Birthday.ToString(dateFormat);
             Birthday = info.Birthday;
 
             Age = info.Age;
