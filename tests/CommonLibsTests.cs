@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using CommonLibs;
 using Xunit;
 
@@ -31,6 +33,20 @@ namespace Tests
             Assert.Throws<NotImplementedException>(() => Utils.VetLeadIndex("V1"));
             Assert.Equal("C1", Utils.LeadPosition(LeadNotationEnum.IEC, LeadPositionEnum.V1));
             Assert.Equal("V1", Utils.LeadPosition(LeadNotationEnum.AHA, LeadPositionEnum.V1));
+        }
+
+        [Fact]
+        public void ServerConnectionCheckHangsUpAfterConnecting()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Assert.True(Utils.CheckServerConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1000));
+            using (var accepted = listener.AcceptSocket())
+            {
+                accepted.ReceiveTimeout = 2000;
+                Assert.Equal(0, accepted.Receive(new byte[1]));
+            }
+            listener.Stop();
         }
 
         [Fact]

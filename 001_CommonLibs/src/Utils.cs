@@ -615,7 +615,7 @@ namespace CommonLibs
         public static RenderTargetBitmap GetBitmapFrom(UIElement view)
         {
             var size = new Size(view.RenderSize.Width, view.RenderSize.Height);
-            if (size.IsEmpty)
+            if (size.IsEmpty || size.Width < 1 || size.Height < 1)
                 return null;
 
             var result = new RenderTargetBitmap((int) size.Width, (int) size.Height, 96, 96, PixelFormats.Pbgra32);
@@ -633,7 +633,7 @@ namespace CommonLibs
 
         public static void SaveAs(ImageFormatEnum format, string filePath, RenderTargetBitmap src)
         {
-            var fs = new FileStream(filePath, FileMode.Create);
+            using var fs = new FileStream(filePath, FileMode.Create);
 
             switch (format)
             {
@@ -1304,6 +1304,7 @@ namespace CommonLibs
                 if( result.AsyncWaitHandle.WaitOne( new TimeSpan( 0, 0, 0, 0, timeout ), true ) )
                 {
                     sock.EndConnect( result );
+                    sock.Close( );
                 }
                 else
                 {
@@ -1543,7 +1544,7 @@ namespace CommonLibs
             lastInPut.cbSize = (uint)Marshal.SizeOf(typeof(LASTINPUTINFO));
             GetLastInputInfo(ref lastInPut);
 
-            return (Environment.TickCount - (long)lastInPut.dwTime) / 1000;
+            return unchecked((uint)Environment.TickCount - lastInPut.dwTime) / 1000;
         }
 
         public static readonly System.Text.RegularExpressions.Regex _regex = new System.Text.RegularExpressions.Regex("[^0-9.]+"); //regex that matches disallowed text
