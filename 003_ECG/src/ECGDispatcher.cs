@@ -185,26 +185,31 @@ namespace ECG
                 DispatchDisclosureData?.Invoke(d);
 
                 //save user event wave
-                if (_event)
+                bool userEvent;
+                lock (_locker)
+                {
+                    // The flag is taken and cleared under the same lock AcquireStatus uses, so a
+                    // request arriving from the acquisition thread after this is kept for the
+                    // next buffer.
+                    userEvent = _event;
+                    _event = false;
+                }
+                if (userEvent)
                 {
                     ECGModule.EStore.Write((int)ArrythmiaEnum.User, d);
                     NotifyUserEvent?.Invoke();
-                    lock (_locker)
-                    {
-                        // The flag is cleared under the same lock AcquireStatus uses, so a new
-                        // request arriving from the acquisition thread is not lost.
-                        _event = false;
-                    }
                 }
             }
             
             if (_invokeCount % 50 == 0)
             {
-                DispatchStartEvent?.Invoke(_start);
+                bool start;
                 lock (_locker)
                 {
+                    start = _start;
                     _start = false;
                 }
+                DispatchStartEvent?.Invoke(start);
 
             }
             if(_invokeCount % 100 == 0)

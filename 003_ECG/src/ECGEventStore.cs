@@ -125,8 +125,14 @@ namespace ECG
             };
 
             // The key is taken before the increment and only advanced on success. Calls that overlap
-            // can read the same key, and the later Upsert overwrites the earlier one.
-            if (_session.Upsert(Interlocked.Read(ref _latestKey), data).IsCompletedSuccessfully)
+            // can read the same key, and the later Upsert overwrites the earlier one. The session
+            // is used under the same lock as the pruning task and the readers.
+            Status status;
+            lock (_lockEraser)
+            {
+                status = _session.Upsert(Interlocked.Read(ref _latestKey), data);
+            }
+            if (status.IsCompletedSuccessfully)
             {
                 Interlocked.Increment(ref _latestKey);
 
@@ -151,20 +157,26 @@ namespace ECG
 
         public void UpdateEvent(long key, string eventData)
         {
-            (Status status, EventStoreOutput output) = Read(key);
-            if (status.Found)
+            lock (_lockEraser)
             {
-                output.data.UserEvent = eventData;
-                _session.Upsert(key, output.data);
+                (Status status, EventStoreOutput output) = Read(key);
+                if (status.Found)
+                {
+                    output.data.UserEvent = eventData;
+                    _session.Upsert(key, output.data);
+                }
             }
         }
 
         public void DeleteEvent(long key)
         {
-            (Status status, _) = Read(key);
-            if (status.Found)
+            lock (_lockEraser)
             {
-                _session.Delete(key);
+                (Status status, _) = Read(key);
+                if (status.Found)
+                {
+                    _session.Delete(key);
+                }
             }
         }
 
@@ -337,9 +349,12 @@ namespace ECG
             // _oldestKey is moved past all entries before they are deleted, so readers skip the
             // range straight away.
             Interlocked.Exchange(ref _oldestKey, _latestKey);
-            for (long i = ok; i < lk; i++)
+            lock (_lockEraser)
             {
-                _session.Delete(i);
+                for (long i = ok; i < lk; i++)
+                {
+                    _session.Delete(i);
+                }
             }
         }
 

@@ -57,12 +57,13 @@ namespace ECG
                     case ECGReviewMode.Beat:              AddWaveControlRepresentativeBeat(viewNo);      break;
                 }
                 // Runs after the waves so the side panel, compare state and UI status all see the
-                // new file. The event section is shown only for long-term studies.
+                // new file. The event section shows view 1's events, so only view 1 shows it, for
+                // long-term studies.
                 ShowSidePanelData(viewNo, _studyFiles[viewNo]);
                 UpdateAnnuciatorMode();
                 UpdateUIElementsStatus();
                 UpdateTimeSelector(viewNo, _studyFiles[viewNo]);
-                sidePanel0.Visibility = item.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
+                if (viewNo == 0) sidePanel0.Visibility = item.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 

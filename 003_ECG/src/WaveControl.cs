@@ -96,10 +96,9 @@ namespace ECG
             _unitRect = CommonLibs.Utils.GetUnitGrid(newDpi);
             MakeGuideLine();
             MakeStartLine();
-            // Queued points were laid out on the old grid, so they are dropped along with the
-            // position.
-            _pos = 0;
-            _points.Clear();
+            // Queued points were laid out on the old grid. ChangeScale drops them along with the
+            // position and recomputes the sample spacing, count and transform for the new grid.
+            ChangeScale();
         }
 
         #endregion
@@ -855,6 +854,7 @@ namespace ECG
         {
             Clear();
             waveForm.Data = new StreamGeometry();
+            _dataMaxX = 0;
         }
 
         private DateTime? _focusedEventStamp;

@@ -1156,8 +1156,9 @@ namespace ECG
                 UpdateAnnuciatorMode();
                 UpdateUIElementsStatus();
                 UpdateTimeSelector(viewNo, _studyFiles[viewNo]);
-                // The event panel is shown only for long-term studies.
-                this.sidePanel0.Visibility = study.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
+                // The event panel shows view 1's events, so only view 1 shows or hides it: shown
+                // for long-term studies.
+                if (viewNo == 0) this.sidePanel0.Visibility = study.Period == RecordPeriodEnum._10S ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 

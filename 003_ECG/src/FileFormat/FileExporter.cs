@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -165,13 +166,18 @@ namespace ECG.FileFormat
                 // database status and never sets the failure flag.
                 if (Properties.Settings.Default.fileExport == (int)StudySendIndexEnum.File)
                 {
-                    StudyStatusEnum status = ExportFileToUSB(files, _cts.Token);
+                    StudyStatusEnum status = files.Count > 0 ? ExportFileToUSB(files, _cts.Token) : StudyStatusEnum.SendFail;
                     SendStatusHandler?.Invoke(item, status);
                     continue;
                 }
                 StudyStatusEnum resultStatus = StudyStatusEnum.SendReady;
                 UpdateStudyStatus(item, resultStatus);
-                if (Properties.Settings.Default.fileServer == (int)StudySendIndexEnum.Pacs)
+                // A conversion that wrote no file fails the study.
+                if (files.Count == 0)
+                {
+                    resultStatus = StudyStatusEnum.SendFail;
+                }
+                else if (Properties.Settings.Default.fileServer == (int)StudySendIndexEnum.Pacs)
                 {
                     resultStatus = ExportFileToPACS(files, _cts.Token);
                 }
@@ -260,13 +266,12 @@ namespace ECG.FileFormat
                 case FileFormatEnum.Fenmetra:
                     try
                     {
-                        // If the copy fails, for example because an older copy is still in temp,
-                        // the path is still returned. Later steps then move or send whatever file
-                        // is there.
-                        File.Copy(item.FileName, targetFile);
+                        // An older copy in temp is overwritten. If the copy fails, no path is
+                        // returned, so the study is not exported.
+                        File.Copy(item.FileName, targetFile, true);
+                        files.Add(targetFile);
                     }
                     catch { }
-                    files.Add(targetFile);
                     break;
                 case FileFormatEnum.Dicom:
                     if (IsImage2DICOM())
@@ -325,8 +330,8 @@ namespace ECG.FileFormat
                         break;
                     }
                     convFile += ".dcm";
-                    // A false result adds nothing to the file list. The send step then has no
-                    // files, so a PACS export counts it as a success because zero equals zero.
+                    // A false result adds nothing to the file list, and an export with no
+                    // files fails.
                     if (!ConvertToDICOM(item, convFile))
                     {
                         break;
@@ -368,8 +373,12 @@ namespace ECG.FileFormat
             {
                 string targetFile = _targetPath + "\\" + Path.GetFileName(file);
                 try { File.Delete(targetFile); } catch { }
-                try { File.Move(file, targetFile); } catch { }
-                Log.Write("Exported record file to " + targetFile);
+                try
+                {
+                    File.Move(file, targetFile);
+                    Log.Write("Exported record file to " + targetFile);
+                }
+                catch { resultStatus = StudyStatusEnum.SendFail; }
                 if (token.IsCancellationRequested)
                 {
                     resultStatus = StudyStatusEnum.SendNone;
@@ -479,9 +488,7 @@ namespace ECG.FileFormat
                         break;
                 }
             }
-            catch (Exception) { }
-            // Conversion errors are swallowed and still return true, so an output path can be
-            // listed even though no file was written.
+            catch (Exception) { return false; }
             return true;
         }
 
@@ -514,7 +521,7 @@ namespace ECG.FileFormat
                 DeviceInfo deviceInfo = restFile.GetDeviceInfo();
                 ConvertOBFToMFER(targetPath, obfPath, deviceInfo.Model, deviceInfo.Company);
             }
-            catch (Exception) { }
+            catch (Exception) { return false; }
             return true;
         }
 
@@ -537,7 +544,7 @@ namespace ECG.FileFormat
                 deviceInfo.Model = Regex.Replace(deviceInfo.Model, @"\s+", "-");
                 ConvertOBFToXML(targetPath, obfPath, deviceInfo.Model, deviceInfo.Company);
             }
-            catch (Exception) { }
+            catch (Exception) { return false; }
             return true;
         }
 
@@ -623,10 +630,9 @@ namespace ECG.FileFormat
 
         private string MakeSubfixUID()
         {
-            // The UID suffix uses the first network interface's hardware address plus the current
-            // time to millisecond precision. It assumes at least one interface with six address
-            // bytes; an empty list or a shorter address throws.
-            byte[] macAddr = NetworkInterface.GetAllNetworkInterfaces()[0].GetPhysicalAddress().GetAddressBytes();
+            // The UID suffix uses the first hardware address of six or more bytes (zeros when no
+            // interface has one) plus the current time to millisecond precision.
+            byte[] macAddr = NetworkInterface.GetAllNetworkInterfaces().Select(n => n.GetPhysicalAddress().GetAddressBytes()).FirstOrDefault(a => a.Length >= 6) ?? new byte[6];
             string suffix = DateTime.Now.ToString(".yyyyMMdd.HHmmssfff");
             // The first three bytes have no padding and the last three are padded to three digits.
             // For example, bytes 0,1,2,3,4,5 give ".012003004005".
@@ -806,8 +812,8 @@ namespace ECG.FileFormat
             {
                 var xmlDoc = new XmlDocument();
                 xmlDoc.Load(file);
-                var client = new HttpClient();
-                var request = new HttpRequestMessage(HttpMethod.Post, url)
+                using var client = new HttpClient();
+                using var request = new HttpRequestMessage(HttpMethod.Post, url)
                 {
                     Content = new StringContent(xmlDoc.InnerXml, Encoding.UTF8, "application/octet-stream"),
                 };
@@ -834,11 +840,11 @@ namespace ECG.FileFormat
             {
                 var xmlDoc = new XmlDocument();
                 xmlDoc.Load(file);
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // Credentials travel as custom request headers, not as an Authorization header.
                 client.DefaultRequestHeaders.Add("cod-usuario", cod);
                 client.DefaultRequestHeaders.Add("senha-usuario", senha);
-                var request = new HttpRequestMessage(HttpMethod.Post, url)
+                using var request = new HttpRequestMessage(HttpMethod.Post, url)
                 {
                     Content = new StringContent(xmlDoc.InnerXml, Encoding.UTF8, "application/octet-stream"),
                 };
@@ -890,9 +896,12 @@ namespace ECG.FileFormat
                     status = StudyStatusEnum.SendAborted;
                     break;
                 }
-                // Only the last file's copy result survives. An earlier failure is overwritten by
-                // a later success.
-                status = emrServer.CopyFile(file, token);
+                // The first copy that is not a success stays the study's status.
+                var copied = emrServer.CopyFile(file, token);
+                if (status == StudyStatusEnum.Sent)
+                {
+                    status = copied;
+                }
                 try { File.Delete(file); }
                 catch { }
             }
@@ -937,15 +946,11 @@ namespace ECG.FileFormat
                     resultStatus = StudyStatusEnum.SendAborted;
                 }
             }
-            try
+            foreach (string file in files)
             {
-                // The first delete that throws stops the loop, leaving later files in temp.
-                foreach (string file in files)
-                {
-                    File.Delete(file);
-                }
+                try { File.Delete(file); }
+                catch { }
             }
-            catch { }
             return resultStatus;
         }
 
