@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 
 namespace CommonLibs
 {
-    // 1) P/Invoke 선언
     internal static class NativeMethods
     {
         /// <summary>
@@ -21,17 +20,13 @@ namespace CommonLibs
         internal static extern void TimeKillEvent(uint uTimerId);
     }
 
-    // 2) 콜백 시그니처
     internal delegate void MultimediaTimerCallback(
         uint id,
         uint msg,
         ref uint userCtx,
         uint rsv1,
         uint rsv2);
-}
 
-namespace CommonLibs
-{
     /// <summary>
     /// A periodic timer on winmm's multimedia timer: Elapsed is raised every Interval
     /// milliseconds on the timer's own thread.

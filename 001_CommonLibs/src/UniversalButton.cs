@@ -109,12 +109,12 @@ namespace CommonLibs
             // property directly and skip both the events and the picture refresh.
             set
             {
-                bool c = IsChecked;
+                bool wasChecked = IsChecked;
                 SetValue(IsCheckedProperty, value);
 
                 // Events fire only on a real change. Assigning the current value still refreshes
                 // the picture.
-                if (IsChecked != c)
+                if (IsChecked != wasChecked)
                 {
                     if (value)
                     {

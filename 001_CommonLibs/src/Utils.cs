@@ -136,9 +136,9 @@ namespace CommonLibs
 
         public static Rect GetUnitGrid(DpiScale dpi)
         {
-            var pixelPerInch = GetPitch(144);
-            var pixelPerInchVert = GetPitch(144);
-            return new Rect(0, 0, pixelPerInch, pixelPerInchVert);
+            var pitch = GetPitch(144);
+            var pitchVert = GetPitch(144);
+            return new Rect(0, 0, pitch, pitchVert);
         }
 
         public static double GetPitch(double pixelPerInch, double pitchInMM = 5.0)
@@ -664,26 +664,26 @@ namespace CommonLibs
             var height = bitmaps.Sum(element => element.PixelHeight);
 
             var newSize = new Size(width, height);
-            var renderWhiteBase = new Rectangle { Width = (int) newSize.Width, Height = (int) newSize.Height, Fill = Brushes.White };
+            var renderWhiteBase = new Rectangle { Width = width, Height = height, Fill = Brushes.White };
             renderWhiteBase.Arrange(new Rect(newSize));
 
-            var renderBitmap = new RenderTargetBitmap((int) newSize.Width, (int) newSize.Height, 96, 96, PixelFormats.Pbgra32);
+            var renderBitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
             renderBitmap.Render(renderWhiteBase);
 
             var yPointCordinate = 0;
 
             bitmaps.ForEach(element =>
             {
-                var ctx = new DrawingVisual();
-                using (var currentBitmapsrc = ctx.RenderOpen())
+                var visual = new DrawingVisual();
+                using (var context = visual.RenderOpen())
                 {
                     var src = new ImageBrush(element);
                     var actualSize = new Size(element.PixelWidth, element.PixelHeight);
-                    currentBitmapsrc.DrawRectangle(src, null, new Rect(new Point(0, yPointCordinate), actualSize));
+                    context.DrawRectangle(src, null, new Rect(new Point(0, yPointCordinate), actualSize));
                 }
 
                 yPointCordinate += element.PixelHeight;
-                renderBitmap.Render(ctx);
+                renderBitmap.Render(visual);
             });
 
             return renderBitmap;
@@ -733,8 +733,7 @@ namespace CommonLibs
             if (string.IsNullOrEmpty(src))
                 return string.Empty;
 
-            var result = new string(mask, limit5 ? 5 : src.Length);
-            return result;
+            return new string(mask, limit5 ? 5 : src.Length);
         }
 
         public static double GetFilterValue(DspBaseFilterEnum value)
@@ -822,10 +821,10 @@ namespace CommonLibs
         public static void LogWrite(string str)
         {
             var logPath = Environment.CurrentDirectory + "\\Log"; //경로 고정
-            var logPath2 = logPath + "\\Debug" + DateTime.Today.ToString("MMdd") + ".log"; //파일명 고정
+            var logFilePath = logPath + "\\Debug" + DateTime.Today.ToString("MMdd") + ".log"; //파일명 고정
 
             DirectoryInfo di = new DirectoryInfo(logPath);
-            FileInfo fi = new FileInfo(logPath2);
+            FileInfo fi = new FileInfo(logFilePath);
 
             string msg;
             try
@@ -836,14 +835,14 @@ namespace CommonLibs
                 }
                 if (!fi.Exists) //파일이 없을 때
                 {
-                    using StreamWriter sw = new StreamWriter(logPath2);
+                    using StreamWriter sw = new StreamWriter(logFilePath);
                     msg = string.Format("[{0}] {1}",DateTime.Now, str);
                     sw.WriteLine(msg);
                     sw.Close();
                 }
                 else //파일이 있을 때
                 {
-                    using StreamWriter sw = System.IO.File.AppendText(logPath2);
+                    using StreamWriter sw = System.IO.File.AppendText(logFilePath);
                     msg = string.Format("[{0}] {1}", DateTime.Now, str);
                     sw.WriteLine(msg);
                     sw.Close();
@@ -892,7 +891,7 @@ namespace CommonLibs
                 case LeadPositionEnum.V6: if ((lead & (1 << 0)) > 0) return LeadStatusEnum.Fault; break;
             }
 
-            if ((int)position <= (int)LeadPositionEnum.LL ||
+            if (position <= LeadPositionEnum.LL ||
                 position == LeadPositionEnum.RL)
             {
                 if ((saturation & 0x1) != 0) return LeadStatusEnum.Saturation;
@@ -995,7 +994,7 @@ namespace CommonLibs
 
         public static Size GetPaperSizeLandscape(int size) //A4 사이즈로 계산
         {
-            return size == 1 ? new Size(1056, 816) : new Size(29.7 / 1 * 38, 21 / 1 * 38);
+            return size == 1 ? new Size(1056, 816) : new Size(29.7 * 38, 21 * 38);
         }
 
         public static string CharSetLabelFrom(DicomCharsetEnum c)
@@ -1556,7 +1555,7 @@ namespace CommonLibs
 
         public static string PreviewText(TextBox tb, string text)
         {
-            if (Utils.IsTextAllowed(text))
+            if (IsTextAllowed(text))
             {
                 string temp = tb.Text;
 
