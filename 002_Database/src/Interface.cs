@@ -54,7 +54,7 @@ namespace Database
             _connection = null;
         }
 
-        // 4. Create
+        // Create
         public bool CreateRecord( PatientInfo patient )
         {
             patient.RegisterDate = DateTime.Now;
@@ -139,17 +139,17 @@ namespace Database
             return false;
         }
 
-        // 1. Read
+        // Read
         public DataSet ReadRecordFrom( string tableName )
         {
             DataSet dataset = new DataSet();
             try
             {
-                string nonQuery = "SELECT * FROM " + tableName;
-                SqlDataAdapter adapter = new SqlDataAdapter( nonQuery, _connection );
+                string query = "SELECT * FROM " + tableName;
+                SqlDataAdapter adapter = new SqlDataAdapter( query, _connection );
                 adapter.Fill( dataset );
 
-                Log.Write( "Executed SQL Command - " + nonQuery );
+                Log.Write( "Executed SQL Command - " + query );
             }
             catch ( Exception ) { }
 
@@ -161,14 +161,14 @@ namespace Database
             DataSet dataset = new DataSet();
             try
             {
-                string nonQuery = "SELECT * FROM " + tableName + " " +
+                string query = "SELECT * FROM " + tableName + " " +
                                   whereCondition + " " +
                                   orderCondition + " " +
                                   String.Format( "OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", pageStart, pageSize );
-                SqlDataAdapter adapter = new SqlDataAdapter( nonQuery, _connection );
+                SqlDataAdapter adapter = new SqlDataAdapter( query, _connection );
                 adapter.Fill( dataset );
 
-                Log.Write( "Executed SQL Command - " + nonQuery );
+                Log.Write( "Executed SQL Command - " + query );
             }
             catch ( Exception ) { }
 
@@ -247,7 +247,7 @@ namespace Database
                     info.Weight = (Double)table.Rows[0]?.Field<Double>( "Weight" );
                     info.Height = (Double)table.Rows[0]?.Field<Double>( "Height" );
                     info.Smoke = (SmokeEnum)table.Rows[0]?.Field<Int32>( "Smoke" );
-                    info.Pacemaker = (table.Rows[0]?.Field<Int32>( "Pacemaker" ) > 0) ? true : false;
+                    info.Pacemaker = table.Rows[0]?.Field<Int32>( "Pacemaker" ) > 0;
                     info.RegisterDate = (DateTime)table.Rows[0]?.Field<DateTime>( "RegisterDate" );
                     info.Department = table.Rows[0]?.Field<string>( "Department" )?.Trim();
                     info.RoomNum = table.Rows[0]?.Field<string>( "RoomNum" )?.Trim();
@@ -260,11 +260,11 @@ namespace Database
             return info;
         }
 
-        public void ReadPatientCollection( string codition, int pageStart, int pagesize, DateFormatEnum dateFormat, PatientCollection collection )
+        public void ReadPatientCollection( string condition, int pageStart, int pagesize, DateFormatEnum dateFormat, PatientCollection collection )
         {
             string dateFormatter = Utils.GetDateFormat(dateFormat);
             string datetimeFormatter = Utils.GetDateTimeFormat(dateFormat);
-            DataSet set = ReadRecordFrom("PatientTable", codition, "ORDER BY [Key] DESC",
+            DataSet set = ReadRecordFrom("PatientTable", condition, "ORDER BY [Key] DESC",
                                          pageStart, pagesize);
             if (set.Tables.Count > 0)
             {
@@ -414,7 +414,7 @@ namespace Database
             return user;
         }
 
-        // 3. Update
+        // Update
         public bool UpdateRecord( PatientInfo patient )
         {
             string SQL = "UPDATE PatientTable SET " +
@@ -484,7 +484,7 @@ namespace Database
             return ExecuteQuery( user, SQL, UserCommandBuilder, out returnee );
         }
 
-        // 2. Delete
+        // Delete
         public bool DeleteRecord( List<PatientInfo> patients )
         {
             string SQL = "DELETE FROM PatientTable WHERE [Key]=@key";

@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Database
 {
-    using IntPtr = System.IntPtr;
-
     /// <summary>
     /// P/Invoke entry points into the native SQLite library. Handles and statements are raw
     /// pointers, so the caller owns closing and finalizing them.

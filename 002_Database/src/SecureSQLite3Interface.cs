@@ -564,7 +564,7 @@ namespace Database
             IntPtr compiledStatementPtr, tail;
 
             resultCode = SQLiteNativeMethods.sqlite3_prepare_v2(_handle, commandText, sqlInUTF8.Length, out compiledStatementPtr, out tail);
-            if (resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.OK)
+            if (resultCode == (int)SQLiteResultCode.OK)
             {
                 DataTable table = MakeDataTable(tableName);
                 table.Locale = CultureInfo.InvariantCulture;
@@ -575,7 +575,7 @@ namespace Database
                 while (true)
                 {
                     resultCode = SQLiteNativeMethods.sqlite3_step(compiledStatementPtr);
-                    if(resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.ROW)
+                    if(resultCode == (int)SQLiteResultCode.ROW)
                     {
                         DataRow row = table.NewRow();
 
@@ -867,9 +867,9 @@ namespace Database
             Marshal.Copy(sqlInUTF8, 0, commandText, sqlInUTF8.Length);
 
             IntPtr compiledStatementPtr, tail;
-            if(SQLiteNativeMethods.sqlite3_prepare_v2(_handle, commandText, sqlInUTF8.Length, out compiledStatementPtr, out tail) == (int)SecureSQLite3Interface.SQLiteResultCode.OK)
+            if(SQLiteNativeMethods.sqlite3_prepare_v2(_handle, commandText, sqlInUTF8.Length, out compiledStatementPtr, out tail) == (int)SQLiteResultCode.OK)
             {
-                if(SQLiteNativeMethods.sqlite3_step(compiledStatementPtr) == (int)SecureSQLite3Interface.SQLiteResultCode.ROW)
+                if(SQLiteNativeMethods.sqlite3_step(compiledStatementPtr) == (int)SQLiteResultCode.ROW)
                 {
                     count = SQLiteNativeMethods.sqlite3_column_int(compiledStatementPtr, 0);
                 }
@@ -1012,11 +1012,11 @@ namespace Database
             return pet;
         }
 
-        public void ReadPatientCollection(string codition, int pageStart, int pagesize, DateFormatEnum dateFormat, PatientCollection collection)
+        public void ReadPatientCollection(string condition, int pageStart, int pagesize, DateFormatEnum dateFormat, PatientCollection collection)
         {
             string dateFormatStr = Utils.GetDateFormat(dateFormat);
             string dateTimeFormatStr = Utils.GetDateTimeFormat(dateFormat);
-            DataSet set = ReadRecordFrom("PatientTable", codition, @"ORDER BY [Key] DESC", pageStart, pagesize);
+            DataSet set = ReadRecordFrom("PatientTable", condition, @"ORDER BY [Key] DESC", pageStart, pagesize);
             if (set.Tables.Count > 0)
             {
                 foreach (DataRow r in set?.Tables[0].Rows)
@@ -1043,11 +1043,11 @@ namespace Database
             }
         }
 
-        public void ReadPetCollection(string codition, int pageStart, int pagesize, DateFormatEnum dateFormat, PetCollection collection)
+        public void ReadPetCollection(string condition, int pageStart, int pagesize, DateFormatEnum dateFormat, PetCollection collection)
         {
             string dateFormatStr = Utils.GetDateFormat(dateFormat);
             string dateTimeFormatStr = Utils.GetDateTimeFormat(dateFormat);
-            DataSet set = ReadRecordFrom("PetTable", codition, @"ORDER BY [Key] DESC", pageStart, pagesize);
+            DataSet set = ReadRecordFrom("PetTable", condition, @"ORDER BY [Key] DESC", pageStart, pagesize);
             if (set.Tables.Count > 0)
             {
                 foreach (DataRow r in set?.Tables[0].Rows)
@@ -1056,7 +1056,7 @@ namespace Database
                     string name = r.Field<string>("Name")?.Trim();
                     string client = r.Field<string>("Client")?.Trim();
                     string birthDate = r.Field<DateTime>("Birthday").ToString(dateFormatStr);
-                    string waight = Utils.SpeciesLabelFrom(r.Field<int>("Species"));
+                    string species = Utils.SpeciesLabelFrom(r.Field<int>("Species"));
                     string registeredDate = r.Field<DateTime>("RegisterDate").ToString(dateTimeFormatStr);
                     int pk = r.Field<int>("Key");
 
@@ -1067,7 +1067,7 @@ namespace Database
                         Name = name,
                         Client = client,
                         BirthDate = birthDate,
-                        Species = waight,
+                        Species = species,
                         RegisteredDate = registeredDate,
                         Key = pk
                     });
@@ -1414,8 +1414,7 @@ namespace Database
 
         private bool ExecuteSQL(string sql)
         {
-            string actualSql = sql;
-            byte[] sqlInUTF8 = Encoding.UTF8.GetBytes(actualSql);
+            byte[] sqlInUTF8 = Encoding.UTF8.GetBytes(sql);
             IntPtr commandText = Marshal.AllocHGlobal(sqlInUTF8.Length + 1);
             ZeroMemory(commandText, sqlInUTF8.Length + 1);
             Marshal.Copy(sqlInUTF8, 0, commandText, sqlInUTF8.Length);
@@ -1423,13 +1422,13 @@ namespace Database
             int resultCode;
             IntPtr errorMessage;
             resultCode = SQLiteNativeMethods.sqlite3_exec(_handle, commandText, IntPtr.Zero/*sqlite3_callback callback*/, IntPtr.Zero/*void *callbackArg*/, out errorMessage);
-            Log.Write(actualSql.Contains("UserTable")
+            Log.Write(sql.Contains("UserTable")
                 ? $"Executed SQL Command({resultCode})"
-                : $"Executed SQL Command({resultCode}) - {actualSql}");
+                : $"Executed SQL Command({resultCode}) - {sql}");
             Marshal.FreeHGlobal(commandText);
             SQLiteNativeMethods.sqlite3_free(errorMessage);
 
-            return resultCode == (int)SecureSQLite3Interface.SQLiteResultCode.OK;
+            return resultCode == (int)SQLiteResultCode.OK;
         }
     }
 }
