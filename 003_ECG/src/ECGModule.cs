@@ -120,14 +120,13 @@ namespace ECG
 
         public static FilterSettings GetFilterSettings()
         {
-            FilterSettings settings = new FilterSettings
+            return new FilterSettings
             {
                 BaseFilter = (DspBaseFilterEnum)Properties.Settings.Default.filterBase,
                 ACFilter = (DspACFilterEnum)Properties.Settings.Default.filterAC,
                 LPFilter = (DspLowPassFilterEnum)Properties.Settings.Default.filterLPF,
-                MuscleFilter = Properties.Settings.Default.filterMuscle == 1 ? true : false
+                MuscleFilter = Properties.Settings.Default.filterMuscle == 1
             };
-            return settings;
         }
 
         public static int GetLongtermLead()
@@ -137,9 +136,9 @@ namespace ECG
 
         public static async System.Threading.Tasks.Task GdtSessionOpen(int dateformat)
         {
-            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.GDT)
+            if (Properties.Settings.Default.fileServer == (int)ServerEnum.GDT)
             {
-                GDTSession.AutoMode = Properties.Settings.Default.gdtWorkType == 0;
+                GDTSession.AutoMode = Properties.Settings.Default.gdtWorkType == (int)GdtWorkTypeEnum.Server;
                 GDTSession.RemoteId = Properties.Settings.Default.gdtEMRShort;
                 GDTSession.DeviceId = Properties.Settings.Default.gdtDeviceShort;
                 GDTSession.SharedFolder = Properties.Settings.Default.gdtPath;
@@ -159,8 +158,8 @@ namespace ECG
         {
             // Fetching records happens only in GDT mode with the MWK work type; otherwise it
             // returns false without any contact.
-            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.GDT && 
-                Properties.Settings.Default.gdtWorkType == (uint)GdtWorkTypeEnum.MWK)
+            if (Properties.Settings.Default.fileServer == (int)ServerEnum.GDT && 
+                Properties.Settings.Default.gdtWorkType == (int)GdtWorkTypeEnum.MWK)
             {
                 return await GDTSession.GetRecord();
             }
@@ -174,7 +173,7 @@ namespace ECG
 
         public static void OCXWorklistSessionOpen()
         {
-            if (Properties.Settings.Default.fileServer == (uint)ServerEnum.EMRHIS && Properties.Settings.Default.bwcUse)
+            if (Properties.Settings.Default.fileServer == (int)ServerEnum.EMRHIS && Properties.Settings.Default.bwcUse)
             {
                 OCXSession.Start(Properties.Settings.Default.bwcIP);
             }

@@ -486,7 +486,7 @@ namespace ECG
                 _autoGainDenomiator = 1;
                 _hittedPaddingX = item.ZeroPoint.X;
                 _hittedGridName = (item.Parent as Grid).Name;
-                if ((int)gainComboBox.SelectedIndex == (int)SignalGainEnum.InAuto && Utils.LeadIndex(item.Label) > 5)
+                if (gainComboBox.SelectedIndex == (int)SignalGainEnum.InAuto && Utils.LeadIndex(item.Label) > 5)
                 {
                     // AutoGainが選ばれていて、見つかったのが2段表示領域なら
                     _autoGainDenomiator = 2;

@@ -263,7 +263,7 @@ namespace ECG
             // 0 selects the white paper look with a magenta grid; any other value selects a black
             // background with green traces. The shared brushes are recoloured in place, so every
             // wave control that references them follows.
-            if (Properties.Settings.Default.displayBackground == 0)
+            if (Properties.Settings.Default.displayBackground == (int)BackgroundThemeEnum.Grid)
             {
                 contentGrid.Background = Resources["magentaGrid"] as DrawingBrush;
                 (Resources["guideBrush"] as SolidColorBrush).Color = Colors.DimGray;

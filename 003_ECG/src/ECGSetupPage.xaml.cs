@@ -72,8 +72,8 @@ namespace ECG
         {
             BackupSettings();
 
-            gridRadioButton.IsChecked = ECG.Properties.Settings.Default.displayBackground == 0;
-            blackRadioButton.IsChecked = ECG.Properties.Settings.Default.displayBackground == 1;
+            gridRadioButton.IsChecked = ECG.Properties.Settings.Default.displayBackground == (int)CommonLibs.BackgroundThemeEnum.Grid;
+            blackRadioButton.IsChecked = ECG.Properties.Settings.Default.displayBackground == (int)CommonLibs.BackgroundThemeEnum.Black;
 
             SetUserRestriction();
         }
@@ -203,7 +203,7 @@ namespace ECG
         /// </summary>
         private void displayBackgroundRadioButton_Checked(object sender, RoutedEventArgs e)
         {
-            ECG.Properties.Settings.Default.displayBackground = (gridRadioButton.IsChecked.Value) ? 0 : 1;
+            ECG.Properties.Settings.Default.displayBackground = (int)(gridRadioButton.IsChecked.Value ? CommonLibs.BackgroundThemeEnum.Grid : CommonLibs.BackgroundThemeEnum.Black);
         }
 
         private void BackupSettings()

@@ -200,7 +200,7 @@ namespace ECG
             this._doctorName = Settings.Default.doctorName;
             this._location = Settings.Default.location;
 
-            this._securityAutoStadnby = Settings.Default.securityAutoStandby;
+            this._securityAutoStandby = Settings.Default.securityAutoStandby;
             this._securityAutoShutdown = Settings.Default.securityAutoShutdown;
             this._securitySSO = Settings.Default.securitySSO;
         }
@@ -244,7 +244,7 @@ namespace ECG
             Settings.Default.doctorName = this._doctorName;
             Settings.Default.location = this._location;
 
-            Settings.Default.securityAutoStandby = this._securityAutoStadnby;
+            Settings.Default.securityAutoStandby = this._securityAutoStandby;
             Settings.Default.securityAutoShutdown = this._securityAutoShutdown;
             Settings.Default.securitySSO = this._securitySSO;
         }
@@ -264,7 +264,7 @@ namespace ECG
         String _doctorName;
         String _location;
 
-        int _securityAutoStadnby;
+        int _securityAutoStandby;
         int _securityAutoShutdown;
         int _securitySSO;
 

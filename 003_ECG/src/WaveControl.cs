@@ -803,7 +803,7 @@ namespace ECG
                 var color = _focusedEventStamp == ecg.TimeStamp ? Brushes.GhostWhite : Brushes.CornflowerBlue;
 
                 //배경 설정에 따라 포커스 레이블 색상 변경
-                if (color == Brushes.GhostWhite && Properties.Settings.Default.displayBackground == 0)
+                if (color == Brushes.GhostWhite && Properties.Settings.Default.displayBackground == (int)CommonLibs.BackgroundThemeEnum.Grid)
                 {
                     color = Brushes.Black;
                 }
@@ -999,7 +999,7 @@ namespace ECG
                 var color = _userFocusIndex == _userEvent.Index[i] ? Brushes.LimeGreen : LabelBrush;
 
                 //배경 설정에 따라 포커스 레이블 색상 변경
-                if (color == Brushes.LimeGreen && Properties.Settings.Default.displayBackground == 1)
+                if (color == Brushes.LimeGreen && Properties.Settings.Default.displayBackground == (int)CommonLibs.BackgroundThemeEnum.Black)
                 {
                     color = Brushes.GhostWhite;
                 }
@@ -1076,7 +1076,7 @@ namespace ECG
                 var color = _arrythmiaFocusIndex == _arrythmiaEvent.Index[i] ? Brushes.LimeGreen : LabelBrush;
 
                 //배경 설정에 따라 포커스 레이블 색상 변경
-                if (color == Brushes.LimeGreen && Properties.Settings.Default.displayBackground == 1)
+                if (color == Brushes.LimeGreen && Properties.Settings.Default.displayBackground == (int)CommonLibs.BackgroundThemeEnum.Black)
                 {
                     color = Brushes.GhostWhite;
                 }

@@ -168,7 +168,7 @@ namespace ECG
             // Setting 0 selects the pink paper grid with dark traces, and any other value selects
             // a black background with green traces. The brushes are shared page resources handed
             // to every WaveControl.
-            if (Properties.Settings.Default.displayBackground == 0)
+            if (Properties.Settings.Default.displayBackground == (int)BackgroundThemeEnum.Grid)
             {
                 this.contentGrid.Background = this.Resources["magentaGrid"] as DrawingBrush;
 
@@ -446,27 +446,27 @@ namespace ECG
 
         private ImageSource GetDurationImage(RecordPeriodEnum period)
         {
-            string bow = Utils.IsDarkMode() ? "/ECG;component/Resources/Black/" : "/ECG;component/Resources/White/";
+            string dirPath = Utils.IsDarkMode() ? "/ECG;component/Resources/Black/" : "/ECG;component/Resources/White/";
 
             switch (period)
             {
                 case RecordPeriodEnum._10S:
-                    return new BitmapImage(new Uri(bow + "10-sec.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "10-sec.png", UriKind.Relative));
                 case RecordPeriodEnum._1M:
-                    return new BitmapImage(new Uri(bow + "1-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "1-min.png", UriKind.Relative));
                 case RecordPeriodEnum._3M:
-                    return new BitmapImage(new Uri(bow + "3-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "3-min.png", UriKind.Relative));
                 case RecordPeriodEnum._5M:
-                    return new BitmapImage(new Uri(bow + "5-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "5-min.png", UriKind.Relative));
                 case RecordPeriodEnum._10M:
-                    return new BitmapImage(new Uri(bow + "10-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "10-min.png", UriKind.Relative));
                 case RecordPeriodEnum._20M:
-                    return new BitmapImage(new Uri(bow + "20-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "20-min.png", UriKind.Relative));
                 case RecordPeriodEnum._30M:
-                    return new BitmapImage(new Uri(bow + "30-min.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "30-min.png", UriKind.Relative));
                 // Unknown periods fall back to the 10-second icon.
                 default:
-                    return new BitmapImage(new Uri(bow + "10-sec.png", UriKind.Relative));
+                    return new BitmapImage(new Uri(dirPath + "10-sec.png", UriKind.Relative));
             }
         }
 
@@ -615,10 +615,10 @@ namespace ECG
             }
             else
             {
-                LongtermFile higtermFile = file as LongtermFile;
+                LongtermFile longtermFile = file as LongtermFile;
                 for (int i = 0; i < 12; i++)
                 {
-                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, higtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
+                    _viewGrids[viewNo][i / 6].Children.Add(NewWaveControl(i, (i % 6 + 1) * 5 - 1, 5, longtermFile, i > 5 ? GuideSettings.None : this._gain == SignalGainEnum.InAuto ? GuideSettings.Multi : GuideSettings.Single, this._startTime[viewNo], (int)(500 * this._timeSpanOnView) / 2));
                 }
                 _timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView / 2);
             }
@@ -642,12 +642,12 @@ namespace ECG
             }
             else
             {
-                LongtermFile higtermFile = file as LongtermFile;
+                LongtermFile longtermFile = file as LongtermFile;
                 for (int i = 0; i < 7; i++)
                 {
                     // The window holds 500 samples per visible second, starting at the view's
                     // selector position.
-                    _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i + 1) * 4.5 - 1, 5, higtermFile, GuideSettings.Single, this._startTime[viewNo], (int)(500 * this._timeSpanOnView)));
+                    _viewGrids[viewNo][4].Children.Add(NewWaveControl(i, (i + 1) * 4.5 - 1, 5, longtermFile, GuideSettings.Single, this._startTime[viewNo], (int)(500 * this._timeSpanOnView)));
                 }
                 // The selector's range equals the seconds visible on screen.
                 this._timeSelectors[viewNo].SetCurrentValue(TimeRangeSelector.RangeValueProperty, _timeSpanOnView);
@@ -830,17 +830,17 @@ namespace ECG
 
             // Rounds the sample count up to whole seconds for the pacemaker and event queries.
             // 2960 samples gives 6 s.
-            int length500 = (int)Math.Ceiling(length / 500.0);
+            int seconds = (int)Math.Ceiling(length / 500.0);
 
             if (_pacemakerDisplay)
             {
-                var waveData2 = file.GetWaveData();
-                var paceMakerIndex = file.GetPaceMakers(waveData2.PaceMakerSampling, startTime, length500);
+                var waveInfo = file.GetWaveData();
+                var paceMakerIndex = file.GetPaceMakers(waveInfo.PaceMakerSampling, startTime, seconds);
                 waveControl.DrawPaceMaker(paceMakerIndex);
             }
-            LongtermArrythmiaEvent arrythmiaEvent = file.GetArrythmiaEvent(startTime, length500);
+            LongtermArrythmiaEvent arrythmiaEvent = file.GetArrythmiaEvent(startTime, seconds);
             waveControl.DrawArrythmiaEvent(arrythmiaEvent);
-            LongtermUserEvent userEvent = file.GetUserEvent(startTime, length500);
+            LongtermUserEvent userEvent = file.GetUserEvent(startTime, seconds);
             waveControl.DrawUserEvent(userEvent);
 
             return waveControl;
@@ -1537,7 +1537,7 @@ namespace ECG
                 this._autoGainDenomiator = 1;
                 this._hittedPaddingX = waveControl.ZeroPoint.X;
                 this._hittedGridName = (waveControl.Parent as Grid).Name;
-                if (this.gainComboBox.SelectedIndex == 4 && Utils.VetLeadIndex(waveControl.Label) > 5)
+                if (this.gainComboBox.SelectedIndex == (int)SignalGainEnum.InAuto && Utils.VetLeadIndex(waveControl.Label) > 5)
                 {
                     this._autoGainDenomiator = 2;
                     return HitTestFilterBehavior.Stop;
@@ -1603,8 +1603,8 @@ namespace ECG
                 // Each unit is 200 ms divided by the speed scale. With a scale of 1, a 5-unit drag
                 // gives 1000 ms, shown as 60 bpm.
                 int msec = (int)(((Math.Abs(gap.X) / UnitGrid.Width) * 200) / Utils.ScaleFrom(_speed));
-                int bps = (int)(60 / ((double)msec / 1000));
-                this._measureLabel.Content = $"{msec}msec({bps}bpm)";
+                int heartrate = (int)(60 / ((double)msec / 1000));
+                this._measureLabel.Content = $"{msec}msec({heartrate}bpm)";
             }
             else // amplitude line 
             {

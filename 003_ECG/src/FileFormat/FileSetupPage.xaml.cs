@@ -27,7 +27,7 @@ namespace ECG.FileFormat
             InitializeTheme();
             ComboBoxFill.Fill(formatComboBox, 8, i => CommonLibs.Utils.FileFormatString((CommonLibs.FileFormatEnum)i), (int)CommonLibs.FileFormatEnum.XML);
             ComboBoxFill.Fill(imageFormatComboBox, 4, CommonLibs.Utils.DicomImageString, (int)CommonLibs.DicomImageFormatEnum.RAW);
-            (Properties.Settings.Default.fileDicomRGB == 1 ? dicomBGRButton : dicomRGBButton).IsChecked = true;
+            (Properties.Settings.Default.fileDicomRGB == (int)CommonLibs.DicomRGBFormatEnum.BGR ? dicomBGRButton : dicomRGBButton).IsChecked = true;
             Loaded += FileSetupPage_Loaded;
             Unloaded += FileSetupPage_Unloaded;
         }
@@ -73,9 +73,8 @@ namespace ECG.FileFormat
         }
 
         /// <summary>
-        /// Maps the checked radio button to the fileServer code: 0 none, 1 PACS, 2 GDT, 3 web
-        /// server, 4 EMR/HIS. These codes are also tested in setOnOffGDTServer and setOnOffBMSOCX,
-        /// so they must stay in step.
+        /// Maps the checked radio button to the fileServer code (ServerEnum): 0 none, 1 PACS,
+        /// 2 GDT, 3 web server, 4 EMR/HIS.
         /// </summary>
         private void radioButton_Checked(object sender, RoutedEventArgs e)
         {
@@ -86,12 +85,12 @@ namespace ECG.FileFormat
             // falls back to 0.
             switch (button.Name)
             {
-                case "noneButton": settings.fileServer = 0; break;
-                case "pacsButton": settings.fileServer = 1; break;
-                case "gdtButton": settings.fileServer = 2; break;
-                case "webServerButton": settings.fileServer = 3; break;
-                case "emrhisButton": settings.fileServer = 4; break;
-                default: settings.fileServer = 0; break;
+                case "noneButton": settings.fileServer = (int)CommonLibs.ServerEnum.None; break;
+                case "pacsButton": settings.fileServer = (int)CommonLibs.ServerEnum.PACS; break;
+                case "gdtButton": settings.fileServer = (int)CommonLibs.ServerEnum.GDT; break;
+                case "webServerButton": settings.fileServer = (int)CommonLibs.ServerEnum.WebServer; break;
+                case "emrhisButton": settings.fileServer = (int)CommonLibs.ServerEnum.EMRHIS; break;
+                default: settings.fileServer = (int)CommonLibs.ServerEnum.None; break;
             }
             // Saved immediately, unlike pathButton_Click, so the session toggles below read the
             // new value and a later RestoreSettings is the only way back.
@@ -110,7 +109,7 @@ namespace ECG.FileFormat
         /// </summary>
         private void UpdateSetupButton()
         {
-            setupButton.IsEnabled = Properties.Settings.Default.fileServer != 0;
+            setupButton.IsEnabled = Properties.Settings.Default.fileServer != (int)CommonLibs.ServerEnum.None;
         }
         /// <summary>
         /// Reads the backup fields, not Settings.Default; call BackupSettings first or the buttons
@@ -118,11 +117,11 @@ namespace ECG.FileFormat
         /// </summary>
         private void UpdateFileServerSelectButton()
         {
-            noneButton.IsChecked = _fileServer == 0;
-            pacsButton.IsChecked = _fileServer == 1;
-            gdtButton.IsChecked = _fileServer == 2;
-            webServerButton.IsChecked = _fileServer == 3;
-            emrhisButton.IsChecked = _fileServer == 4;
+            noneButton.IsChecked = _fileServer == (int)CommonLibs.ServerEnum.None;
+            pacsButton.IsChecked = _fileServer == (int)CommonLibs.ServerEnum.PACS;
+            gdtButton.IsChecked = _fileServer == (int)CommonLibs.ServerEnum.GDT;
+            webServerButton.IsChecked = _fileServer == (int)CommonLibs.ServerEnum.WebServer;
+            emrhisButton.IsChecked = _fileServer == (int)CommonLibs.ServerEnum.EMRHIS;
         }
         /// <summary>
         /// setupButton is unchecked first so the toggle-style button does not stay pressed after
@@ -163,9 +162,9 @@ namespace ECG.FileFormat
 
             switch (button.Name)
             {
-                case "exportServerButton": settings.fileExport = 0; break;
-                case "exportUSBButton": settings.fileExport = 1; break;
-                default: settings.fileExport = 0; break;
+                case "exportServerButton": settings.fileExport = (int)CommonLibs.ExportTargetEnum.Server; break;
+                case "exportUSBButton": settings.fileExport = (int)CommonLibs.ExportTargetEnum.USB; break;
+                default: settings.fileExport = (int)CommonLibs.ExportTargetEnum.Server; break;
             }
             UpdateExportOptionUIs();
             Properties.Settings.Default.Save();
@@ -176,15 +175,15 @@ namespace ECG.FileFormat
         /// </summary>
         private void UpdateExportOptionUIs()
         {
-            formatComboBox.IsEnabled = Properties.Settings.Default.fileExport == 1;
-            autoDelete.IsEnabled = Properties.Settings.Default.fileExport == 0;
-            exportPathBox.IsEnabled = Properties.Settings.Default.fileExport == 1;
-            pathButton.IsEnabled = Properties.Settings.Default.fileExport == 1;
+            formatComboBox.IsEnabled = Properties.Settings.Default.fileExport == (int)CommonLibs.ExportTargetEnum.USB;
+            autoDelete.IsEnabled = Properties.Settings.Default.fileExport == (int)CommonLibs.ExportTargetEnum.Server;
+            exportPathBox.IsEnabled = Properties.Settings.Default.fileExport == (int)CommonLibs.ExportTargetEnum.USB;
+            pathButton.IsEnabled = Properties.Settings.Default.fileExport == (int)CommonLibs.ExportTargetEnum.USB;
         }
         private void UpdateExportSelectButton()
         {
-            exportServerButton.IsChecked = _fileExport == 0;
-            exportUSBButton.IsChecked = _fileExport == 1;
+            exportServerButton.IsChecked = _fileExport == (int)CommonLibs.ExportTargetEnum.Server;
+            exportUSBButton.IsChecked = _fileExport == (int)CommonLibs.ExportTargetEnum.USB;
         }
 
         /// <summary>
@@ -197,9 +196,9 @@ namespace ECG.FileFormat
 
             switch (button.Name)
             {
-                case "dicomRGBButton": settings.fileDicomRGB = 0; break;
-                case "dicomBGRButton": settings.fileDicomRGB = 1; break;
-                default: settings.fileDicomRGB = 0; break;
+                case "dicomRGBButton": settings.fileDicomRGB = (int)CommonLibs.DicomRGBFormatEnum.RGB; break;
+                case "dicomBGRButton": settings.fileDicomRGB = (int)CommonLibs.DicomRGBFormatEnum.BGR; break;
+                default: settings.fileDicomRGB = (int)CommonLibs.DicomRGBFormatEnum.RGB; break;
             }
             Properties.Settings.Default.Save();
         }
@@ -411,7 +410,7 @@ namespace ECG.FileFormat
         private void setOnOffGDTServer()
         {
              //GDT 사용
-             if (Properties.Settings.Default.fileServer == 2)
+             if (Properties.Settings.Default.fileServer == (int)CommonLibs.ServerEnum.GDT)
              {
                 ECGModule.GdtSessionOpen(Properties.Settings.Default.gdtDate);
              }
@@ -427,7 +426,7 @@ namespace ECG.FileFormat
         private void setOnOffBMSOCX()
         {
             // ECG.Properties.Settings.Default.bwcUse => L/O 사용하냐 안하냐
-            if (Properties.Settings.Default.fileServer == 4 && Properties.Settings.Default.bwcUse)
+            if (Properties.Settings.Default.fileServer == (int)CommonLibs.ServerEnum.EMRHIS && Properties.Settings.Default.bwcUse)
             {
                 ECGModule.OCXWorklistSessionOpen();
             }
