@@ -344,14 +344,14 @@ namespace ECG
 
         public void Clear()
         {
-            long lk = Interlocked.Read(ref _latestKey);
-            long ok = Interlocked.Read(ref _oldestKey);
+            long latest = Interlocked.Read(ref _latestKey);
+            long oldest = Interlocked.Read(ref _oldestKey);
             // _oldestKey is moved past all entries before they are deleted, so readers skip the
             // range straight away.
             Interlocked.Exchange(ref _oldestKey, _latestKey);
             lock (_lockEraser)
             {
-                for (long i = ok; i < lk; i++)
+                for (long i = oldest; i < latest; i++)
                 {
                     _session.Delete(i);
                 }

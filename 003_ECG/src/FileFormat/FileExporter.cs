@@ -289,7 +289,7 @@ namespace ECG.FileFormat
                             DicomImageFormatEnum.JPG => ".jpg",
                             _ => ".png",
                         };
-                        string convFiles = targetFile + ".dcm";
+                        string dicomFile = targetFile + ".dcm";
                         var info = CreateDICOMHeaderInfo(item);
                         PrintService manager = new PrintService(_isVet);
                         List<RenderTargetBitmap> bitmaps = manager.MakePreviewBitmaps(item);
@@ -300,8 +300,8 @@ namespace ECG.FileFormat
                             RenderTargetBitmap bitmap = Utils.MergeBitmaps(bitmaps);
                             convFile = targetFile + encodeFileExt;
                             Utils.SaveAs(encodeFormat, convFile, bitmap);
-                            SaveBMP2DCM(convFiles, convFile, bitmap.PixelHeight, bitmaps.Count, ref info);
-                            files.Add(convFiles);
+                            SaveBMP2DCM(dicomFile, convFile, bitmap.PixelHeight, bitmaps.Count, ref info);
+                            files.Add(dicomFile);
                             try { File.Delete(convFile); }
                             catch { }
                             break;
@@ -318,9 +318,9 @@ namespace ECG.FileFormat
                             Utils.SaveAs(encodeFormat, fileName, bitmap);
                             AddIMGList(fileName);
                         }
-                        SaveJPG2DCM(convFiles, ref info);
+                        SaveJPG2DCM(dicomFile, ref info);
                         DeleteIMGList();
-                        files.Add(convFiles);
+                        files.Add(dicomFile);
 
                         foreach (var tempFile in tempFiles)
                         {
