@@ -20,20 +20,11 @@ namespace ShumaCLRLib {
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static unsafe bool Process(void* input, void* output) {
-			int num;
-			checked {
-				// Zero from the native routine means success; any other result yields false.
-				if (Module1.Shuma_main(input, output) == 0) {
-					num = 1;
-				}
-				else {
-					num = 0;
-				}
-			}
-			return num != 0;
+			// Zero from the native routine means success; any other result yields false.
+			return Module1.Shuma_main(input, output) == 0;
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
 		}
 
 		public void Dispose() {
